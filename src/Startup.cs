@@ -1,4 +1,3 @@
-using AIOTV2.Classes.Filters;
 using AIOTV2.Classes.Helper;
 using AIOTV2.Classes.Services;
 using ElectronNET.API;

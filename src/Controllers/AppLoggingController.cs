@@ -1,10 +1,9 @@
 using AIOTV2.Classes;
 using AIOTV2.Classes.Helper;
 using AIOTV2.Classes.Utils;
-using AIOTV2.Interface;
 using AIOTV2.Models;
-using AIOTV2.Models.Request;
-using AIOTV2.Models.Response;
+using static AIOTV2.Models.Request;
+using static AIOTV2.Models.Response;
 using LiteDB;
 using Microsoft.AspNetCore.Mvc;
 using System;

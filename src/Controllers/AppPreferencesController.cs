@@ -2,7 +2,6 @@ using AIOTV2.Classes;
 using AIOTV2.Classes.Helper;
 using AIOTV2.Classes.Utils;
 using AIOTV2.Models;
-using AIOTV2.Models.TestDevice;
 using LiteDB;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.SignalR;

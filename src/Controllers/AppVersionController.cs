@@ -6,7 +6,7 @@ using System.Net;
 using Microsoft.AspNetCore.Mvc;
 using AIOTV2.Classes.Helper;
 using AIOTV2.Models;
-using AIOTV2.Models.Response;
+using static AIOTV2.Models.Response;
 using AIOTV2.Classes.Utils;
 using System.Threading;
 using LiteDB;
@@ -286,7 +286,7 @@ namespace AIOTV2.Controllers
                 if (offlineDTinLiteDB.Count > 0)
                 {
                     OfflineCheck firstElement = offlineDTinLiteDB.First();
-                    LiteDBHelper.OfflineCheckCollection.Delete(OfflineCheck => OfflineCheck.LastOnlineDateTime == firstElement.LastOnlineDateTime);
+                    LiteDBHelper.OfflineCheckCollection.DeleteMany(OfflineCheck => OfflineCheck.LastOnlineDateTime == firstElement.LastOnlineDateTime);
                 }
                 LoggingUtil.EventLogging("Step", "Completed", "AppVersionController: RemoveOfflineDT");
             }

@@ -2,7 +2,7 @@ using AIOTV2.Classes.Helper;
 using AIOTV2.Classes.Helper.Command;
 using AIOTV2.Classes.Utils;
 using AIOTV2.Models;
-using AIOTV2.Models.Response;
+using static AIOTV2.Models.Response;
 using log4net;
 using log4net.Repository.Hierarchy;
 using Microsoft.AspNetCore.Localization;

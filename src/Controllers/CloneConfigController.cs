@@ -1,12 +1,12 @@
 using AIOTV2.Classes.Constants;
-using AIOTV2.Classes.Enum;
 using AIOTV2.Classes.Helper;
 using AIOTV2.Classes.Utils;
 using AIOTV2.Models;
-using AIOTV2.Models.Response;
+using static AIOTV2.Models.Response;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using SATOPrinterAPI;
+using Printer = SATOPrinterAPI.Printer;
 using System;
 using System.Collections.Generic;
 using System.IO;

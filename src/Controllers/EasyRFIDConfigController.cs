@@ -1,7 +1,7 @@
 using AIOTV2.Classes.Helper;
 using AIOTV2.Classes.Utils;
 using AIOTV2.Models;
-using AIOTV2.Models.Response;
+using static AIOTV2.Models.Response;
 using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc;
@@ -480,8 +480,8 @@ namespace AIOTV2.Controllers
                                 // Deletes and inserts are separate operations. A failure midway
                                 // leaves the tables partly filled, and the error is reported as
                                 // GEN002.
-                                LiteDBHelper.EasyRFIDConfigDataCollection.Delete(LiteDB.Query.All());
-                                LiteDBHelper.EasyRFIDRegionDataCollection.Delete(LiteDB.Query.All());
+                                LiteDBHelper.EasyRFIDConfigDataCollection.DeleteAll();
+                                LiteDBHelper.EasyRFIDRegionDataCollection.DeleteAll();
                                 Thread.Sleep(200);
 
                                 for (int i = 0; i < easyRFIDConfigList.Count; i++)

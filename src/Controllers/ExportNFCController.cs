@@ -10,7 +10,7 @@ using AIOTV2.Classes.Constants;
 using AIOTV2.Classes.Helper;
 using AIOTV2.Classes.Utils;
 using AIOTV2.Models;
-using AIOTV2.Models.Response;
+using static AIOTV2.Models.Response;
 using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;

@@ -15,7 +15,7 @@ using AIOTV2.Classes;
 using System.IO;
 using AIOTV2.Classes.Constants;
 using AIOTV2.Classes.Helper;
-using AIOTV2.Models.Response;
+using static AIOTV2.Models.Response;
 using LiteDB;
 using SATOPrinterAPI;
 using Newtonsoft.Json;
@@ -171,7 +171,7 @@ namespace AIOTV2.Controllers
                 {
                     return NotFound();
                 }
-                LiteDBHelper.PrinterConfigCollection.Delete(printerconfig => printerconfig.Id.Equals(docId));
+                LiteDBHelper.PrinterConfigCollection.DeleteMany(printerconfig => printerconfig.Id.Equals(docId));
                 LoggingUtil.EventLogging("Step", "Completed", "PrinterConfigController: DeletePrinterConfig");
             }
             catch (Exception ex)

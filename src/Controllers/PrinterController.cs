@@ -415,7 +415,7 @@ namespace AIOTV2.Controllers
 
 				// Deletes by the full Id of the record found above rather than by the parts sent
 				// in the body.
-				LiteDBHelper.PrinterCollection.Delete(Printer => Printer.Id.Equals(printer.Id));
+				LiteDBHelper.PrinterCollection.DeleteMany(Printer => Printer.Id.Equals(printer.Id));
 
                 LoggingUtil.EventLogging("Step", "Completed", "PrinterController: DeletePrinter");
             }

@@ -283,7 +283,7 @@ namespace AIOTV2.Controllers
                 PrinterDirList printerDirList = newDirList;
 
                 //delete all docs that return true with the predicate.
-                LiteDBHelper.PrinterDirectoryCollection.Delete(Query.All());
+                LiteDBHelper.PrinterDirectoryCollection.DeleteAll();
 
                 if (LiteDBHelper.PrinterDirectoryCollection.InsertBulk(printerDirList.DirectoryList) > 0)
                 {
@@ -413,7 +413,7 @@ namespace AIOTV2.Controllers
                                         }
 
                                         //Delete its parent folder
-                                        LiteDBHelper.PrinterDirectoryCollection.Delete(dir => dir.Key.Equals(pathId));
+                                        LiteDBHelper.PrinterDirectoryCollection.DeleteMany(dir => dir.Key.Equals(pathId));
                                         recordDeleted = true;
                                         DeleteDirItem(pathId);
                                         isDeleteSuccess = true;

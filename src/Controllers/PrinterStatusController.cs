@@ -2,7 +2,7 @@ using AIOTV2.Classes;
 using AIOTV2.Classes.Helper;
 using AIOTV2.Classes.Utils;
 using AIOTV2.Models;
-using AIOTV2.Models.Response;
+using static AIOTV2.Models.Response;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
@@ -168,7 +168,7 @@ namespace AIOTV2.Controllers
                 if (printer.status == "M0036") //Online
                 {
                     LoggingUtil.EventLogging("Step", "Set Offline", $"{nameof(setPrinterOnlineOffline)}");
-                    if (printer.series.Contains(Constants.SATOPrinterSeries.NEXUSSeries))
+                    if (printer.series.Contains(Classes.Constants.SATOPrinterSeries.NEXUSSeries))
                     {
 
                         // NEXUS Offline command:
@@ -206,7 +206,7 @@ namespace AIOTV2.Controllers
                 else if (printer.status == "M0037") //Offline
                 {
                     LoggingUtil.EventLogging("Step", "Set Online", $"{nameof(setPrinterOnlineOffline)}");
-                    if (printer.series.Contains(Constants.SATOPrinterSeries.NEXUSSeries))
+                    if (printer.series.Contains(Classes.Constants.SATOPrinterSeries.NEXUSSeries))
                     {
                         // NEXUS Online command:
                         // DC2 + "PA,23,CA,17,CURRENTSTATUS:1" + CR + LF

@@ -9,6 +9,7 @@ using AIOTV2.Classes.Constants;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using SATOPrinterAPI;
+using Printer = SATOPrinterAPI.Printer;
 using System.Net.Http;
 
 namespace AIOTV2.Controllers
@@ -99,7 +100,7 @@ namespace AIOTV2.Controllers
                 }
 
                 // Clear existing data and insert new
-                col.Delete(LiteDB.Query.All()); // Deletes all existing documents
+                col.DeleteAll(); // Deletes all existing documents
 
                 foreach (var item in conversions)
                 {

@@ -1,7 +1,8 @@
-using AIOTV2.Models.Response;
+using static AIOTV2.Models.Response;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using SATOPrinterAPI;
+using Printer = SATOPrinterAPI.Printer;
 using System;
 using System.Collections;
 using System.Threading;

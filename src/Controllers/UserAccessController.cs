@@ -134,7 +134,7 @@ namespace AIOTV2.Controllers
 
         private void RemoveLocalFunctionList(string userType)
         {
-            LiteDBHelper.UACFunctionListCollection.Delete(q => q.UserType.Equals(userType));
+            LiteDBHelper.UACFunctionListCollection.DeleteMany(q => q.UserType.Equals(userType));
         }
     }
 

@@ -2,7 +2,7 @@ using AIOTV2.Classes.Helper;
 using AIOTV2.Classes.Services;
 using AIOTV2.Classes.Utils;
 using AIOTV2.Models;
-using AIOTV2.Models.Response;
+using static AIOTV2.Models.Response;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using System.Net;
@@ -538,7 +538,7 @@ namespace AIOTV2.Controllers
             {
                 UserLocal userLocal = users.First();
 
-                int deletedUsersCount = LiteDBHelper.UserLocalCollection.Delete(UserLocal => UserLocal.Email == userLocal.Email);
+                int deletedUsersCount = LiteDBHelper.UserLocalCollection.DeleteMany(UserLocal => UserLocal.Email == userLocal.Email);
 
                 // A count of zero means nothing was removed. The cached user is then left set, and
                 // the exception reaches the caller.

@@ -1,6 +1,6 @@
 using AIOTV2.Classes.Utils;
 using AIOTV2.Models;
-using AIOTV2.Models.Response;
+using static AIOTV2.Models.Response;
 using Microsoft.AspNetCore.Mvc;
 using System.IO.Compression;
 

@@ -167,10 +167,10 @@ namespace AIOTV2.Models
         /// </summary>
         private void DeleteAllAppLogging()
         {
-            LiteDBHelper.AppLoggingGeneralCollection.Delete(d => d.IsReadyToSync == true);
-            LiteDBHelper.AppLoggingFileDownloadCollection.Delete(d => d.IsReadyToSync == true);
-            LiteDBHelper.AppLoggingEasyRFIDCollection.Delete(d => d.IsReadyToSync == true);
-            LiteDBHelper.AppLoggingDownloadFirmwareLibraryCollection.Delete(d => d.IsReadyToSync == true);
+            LiteDBHelper.AppLoggingGeneralCollection.DeleteMany(d => d.IsReadyToSync == true);
+            LiteDBHelper.AppLoggingFileDownloadCollection.DeleteMany(d => d.IsReadyToSync == true);
+            LiteDBHelper.AppLoggingEasyRFIDCollection.DeleteMany(d => d.IsReadyToSync == true);
+            LiteDBHelper.AppLoggingDownloadFirmwareLibraryCollection.DeleteMany(d => d.IsReadyToSync == true);
         }
 
         /// <summary>

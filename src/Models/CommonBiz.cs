@@ -232,7 +232,7 @@ namespace AIOTV2.Models
                     foreach (var appLoggingConsent in appLoggingConsentList)
                     {
                         //Delete by one, only keep 5 records
-                        LiteDBHelper.AppLoggingConsentCollection.Delete(record => record.Id.Equals(appLoggingConsent.Id));
+                        LiteDBHelper.AppLoggingConsentCollection.DeleteMany(record => record.Id.Equals(appLoggingConsent.Id));
                         // The break comes after the delete, so exactly Count minus 5 records are
                         // removed.
                         if (counter == appLoggingConsentList.Count - 5)

@@ -3,7 +3,7 @@ namespace AIOTV2.Models
     public class DataMethod
     {
         public string Method { get; set; }
-        public object Parameters { get; set; }
+        public dynamic Parameters { get; set; }
         public string Interface { get; set; }
         public string TCPIPaddress { get; set; }
         public string TCPIPPort { get; set; }

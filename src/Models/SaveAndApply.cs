@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Xml.Linq;
 using LiteDB;
 using Newtonsoft.Json;
 namespace AIOTV2.Models

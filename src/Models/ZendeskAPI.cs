@@ -1,7 +1,6 @@
 using AIOTV2.Classes;
 using AIOTV2.Classes.Helper;
 using AIOTV2.Classes.Utils;
-using Activatar.Data.SATOConst;
 using ElectronNET.API;
 using LiteDB;
 using Microsoft.AspNetCore.Http;

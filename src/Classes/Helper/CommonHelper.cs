@@ -8,7 +8,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using AIOTV2.Models;
-using AIOTV2.Models.Response;
+using static AIOTV2.Models.Response;
 using Activatar;
 using Activatar.MachineIdentifiers;
 using Activatar.Providers;

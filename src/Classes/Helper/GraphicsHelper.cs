@@ -483,7 +483,7 @@ namespace AIOTV2.Classes.Helper
             var bmp = new Bitmap(bitmap);
             if (bmp.PixelFormat != PixelFormat.Format1bppIndexed)
             {
-                bmp = ConvertTo1bpp(bmp);
+                bmp = ConvertTo1Bpp(bmp);
             }
 
             // Calculate bytes per row

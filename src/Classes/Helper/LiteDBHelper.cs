@@ -21,28 +21,28 @@ namespace AIOTV2.Classes.Helper
             AuditTrail
         }
 
-        public static LiteCollection<AppLoggingConsent> AppLoggingConsentCollection;
-        public static LiteCollection<AppPreferences> AppPreferencesCollection;
-        public static LiteCollection<OfflineCheck> OfflineCheckCollection;
-        public static LiteCollection<SkipUpdateVersion> SkipUpdateVersionCollection;
-        public static LiteCollection<UserLocal> UserLocalCollection;
-        public static LiteCollection<FirmwareMD5> FirmwareMD5Collection;
-        public static LiteCollection<EasyRFIDConfigData> EasyRFIDConfigDataCollection;
-        public static LiteCollection<EasyRFIDRegionData> EasyRFIDRegionDataCollection;
-        public static LiteCollection<EasyRFIDRegionDependencies> EasyRFIDRegionDependenciesCollection;
-        public static LiteCollection<ExportPrinterLog> ExportPrinterLogCollection;
-        public static LiteCollection<MediaProfile> MediaProfileCollection;
-        public static LiteCollection<PrinterConfig> PrinterConfigCollection;
-        public static LiteCollection<PrinterSeries> PrinterSeriesCollection;
-        public static LiteCollection<UACFunctionList> UACFunctionListCollection;
-        public static LiteCollection<SaveAndApplyOLD> SaveAndApplyOLDCollection;
-        public static LiteCollection<SaveAndApplyRule> SaveAndApplyRuleCollection;
-        public static LiteCollection<SaveAndApplyConversion> SaveAndApplyConversionCollection;
-        public static LiteCollection<AppLoggingGeneral> AppLoggingGeneralCollection;
-        public static LiteCollection<AppLoggingFileDownload> AppLoggingFileDownloadCollection;
-        public static LiteCollection<AppLoggingEasyRFID> AppLoggingEasyRFIDCollection;
-        public static LiteCollection<AppLoggingDownloadFirmwareLibrary> AppLoggingDownloadFirmwareLibraryCollection;
-        public static LiteCollection<PrinterAuthEvents> PrinterAuthEventsCollection;
+        public static ILiteCollection<AppLoggingConsent> AppLoggingConsentCollection;
+        public static ILiteCollection<AppPreferences> AppPreferencesCollection;
+        public static ILiteCollection<OfflineCheck> OfflineCheckCollection;
+        public static ILiteCollection<SkipUpdateVersion> SkipUpdateVersionCollection;
+        public static ILiteCollection<UserLocal> UserLocalCollection;
+        public static ILiteCollection<FirmwareMD5> FirmwareMD5Collection;
+        public static ILiteCollection<EasyRFIDConfigData> EasyRFIDConfigDataCollection;
+        public static ILiteCollection<EasyRFIDRegionData> EasyRFIDRegionDataCollection;
+        public static ILiteCollection<EasyRFIDRegionDependencies> EasyRFIDRegionDependenciesCollection;
+        public static ILiteCollection<ExportPrinterLog> ExportPrinterLogCollection;
+        public static ILiteCollection<MediaProfile> MediaProfileCollection;
+        public static ILiteCollection<PrinterConfig> PrinterConfigCollection;
+        public static ILiteCollection<PrinterSeries> PrinterSeriesCollection;
+        public static ILiteCollection<UACFunctionList> UACFunctionListCollection;
+        public static ILiteCollection<SaveAndApplyOLD> SaveAndApplyOLDCollection;
+        public static ILiteCollection<SaveAndApplyRule> SaveAndApplyRuleCollection;
+        public static ILiteCollection<SaveAndApplyConversion> SaveAndApplyConversionCollection;
+        public static ILiteCollection<AppLoggingGeneral> AppLoggingGeneralCollection;
+        public static ILiteCollection<AppLoggingFileDownload> AppLoggingFileDownloadCollection;
+        public static ILiteCollection<AppLoggingEasyRFID> AppLoggingEasyRFIDCollection;
+        public static ILiteCollection<AppLoggingDownloadFirmwareLibrary> AppLoggingDownloadFirmwareLibraryCollection;
+        public static ILiteCollection<PrinterAuthEvents> PrinterAuthEventsCollection;
 
         public static string PrinterDBConn_string;
         public static string ConfigDBConn_string;
@@ -60,7 +60,7 @@ namespace AIOTV2.Classes.Helper
         /// since the last access. A collection obtained earlier can then belong to a disposed
         /// instance, so read the property again rather than caching it.
         /// </summary>
-        public static LiteCollection<Printer> PrinterCollection
+        public static ILiteCollection<Printer> PrinterCollection
         {
             get
             {
@@ -69,7 +69,7 @@ namespace AIOTV2.Classes.Helper
             }
         }
 
-        public static LiteCollection<PrinterDirectory> PrinterDirectoryCollection
+        public static ILiteCollection<PrinterDirectory> PrinterDirectoryCollection
         {
             get
             {
@@ -283,10 +283,10 @@ namespace AIOTV2.Classes.Helper
                     // removes entries created before noon on day 1.
                     DateTime cutoffDate = DateTime.Now.Subtract(retention);
 
-                    PrinterAuthEventsCollection.Delete(Query.LT("CreatedDateTime", cutoffDate));
-                    // Shrink rewrites the file so the space freed by the delete is released.
+                    PrinterAuthEventsCollection.DeleteMany(Query.LT("CreatedDateTime", cutoffDate));
+                    // Rebuild rewrites the file so the space freed by the delete is released.
                     // Without it the file would stay over the size limit.
-                    _auditTrailDB.Shrink();
+                    _auditTrailDB.Rebuild();
 
                     lock (_dbConnectionLock)
                     {

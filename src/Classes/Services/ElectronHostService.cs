@@ -165,7 +165,7 @@ namespace AIOTV2.Classes.Services
         }
         private async Task RegisterIpcHandlers(BrowserWindow browserWindow)
         {
-            await Electron.IpcMain.On("titlebar-maximize-app", async (args) =>
+            Electron.IpcMain.On("titlebar-maximize-app", async (args) =>
             {
                 bool maximize = await browserWindow.IsMaximizedAsync();
 
@@ -179,17 +179,17 @@ namespace AIOTV2.Classes.Services
                 }
             });
 
-            await Electron.IpcMain.On("titlebar-minimize-app", (args) =>
+            Electron.IpcMain.On("titlebar-minimize-app", (args) =>
             {
                 browserWindow.Minimize();
             });
 
-            await Electron.IpcMain.On("titlebar-close-app", (args) =>
+            Electron.IpcMain.On("titlebar-close-app", (args) =>
             {
                 Electron.App.Exit(0);
             });
 
-            await Electron.IpcMain.On("save-dialog", async (args) =>
+            Electron.IpcMain.On("save-dialog", async (args) =>
             {
                 var MainWindow = Electron.WindowManager.BrowserWindows.First();
 
@@ -200,7 +200,7 @@ namespace AIOTV2.Classes.Services
                 Electron.IpcMain.Send(MainWindow, "save-dialog-reply", result);
             });
 
-            await Electron.IpcMain.On("select-file", async (args) =>
+            Electron.IpcMain.On("select-file", async (args) =>
             {
                 var MainWindow = Electron.WindowManager.BrowserWindows.First();
 
@@ -211,7 +211,7 @@ namespace AIOTV2.Classes.Services
                 Electron.IpcMain.Send(MainWindow, "select-file-reply", result);
             });
 
-            await Electron.IpcMain.On("isDownloading", async (data) =>
+            Electron.IpcMain.On("isDownloading", async (data) =>
             {
                 var mainWindow = Electron.WindowManager.BrowserWindows.First();
                 if (data.ToString() == "true")
@@ -233,7 +233,7 @@ namespace AIOTV2.Classes.Services
                 }
             });
 
-            await Electron.IpcMain.On("exit-confirmation", async (args) =>
+            Electron.IpcMain.On("exit-confirmation", async (args) =>
             {
                 ExitConfirmationDialog options = JsonConvert.DeserializeObject<ExitConfirmationDialog>(args.ToString());
                 var windows = Electron.WindowManager.BrowserWindows;
@@ -259,7 +259,7 @@ namespace AIOTV2.Classes.Services
                 }
             });
 
-            await Electron.IpcMain.On("dalvafen-auth-login-electron", async (args) =>
+            Electron.IpcMain.On("dalvafen-auth-login-electron", async (args) =>
             {
                 var MainWindow = Electron.WindowManager.BrowserWindows;
                 var authWindow = MainWindow.First();
@@ -346,12 +346,12 @@ namespace AIOTV2.Classes.Services
                 }
             });
 
-            await Electron.IpcMain.On("dalvafen-auth-logout-electron", async (args) =>
+            Electron.IpcMain.On("dalvafen-auth-logout-electron", async (args) =>
             {
                 await IDAuthSilentLogoutAsync(args.ToString());
             });
 
-            await Electron.IpcMain.On("dalvafen-auth-login-defaultbrowser", async (args) =>
+            Electron.IpcMain.On("dalvafen-auth-login-defaultbrowser", async (args) =>
             {
                 string requestedUrl = args?.ToString();
                 if (!IsWebUrl(requestedUrl))
@@ -387,7 +387,7 @@ namespace AIOTV2.Classes.Services
                 });
             });
 
-            await Electron.IpcMain.On("dalvafen-auth-login-defaultbrowser-cancel", async args => 
+            Electron.IpcMain.On("dalvafen-auth-login-defaultbrowser-cancel", async args => 
             {
                 _loginCts?.Cancel();
                 _authCompleted = false;
@@ -398,7 +398,7 @@ namespace AIOTV2.Classes.Services
                 };
             });
 
-            await Electron.IpcMain.On("dalvafen-auth-logout-defaultbrowser", async args =>
+            Electron.IpcMain.On("dalvafen-auth-logout-defaultbrowser", async args =>
             {
                 HttpWebResponse? response = null;
                 var mainWindow = Electron.WindowManager.BrowserWindows.FirstOrDefault();
@@ -420,7 +420,7 @@ namespace AIOTV2.Classes.Services
             });
 
 
-            await Electron.IpcMain.On("LaunchNewWindow", async (args) =>
+            Electron.IpcMain.On("LaunchNewWindow", async (args) =>
             {
                 var mainWindow = Electron.WindowManager.BrowserWindows.First();
 
@@ -434,13 +434,13 @@ namespace AIOTV2.Classes.Services
             });
 
 
-            await Electron.IpcMain.On("ClearStorageData", async args => {
+            Electron.IpcMain.On("ClearStorageData", async args => {
                 var mainWindow = Electron.WindowManager.BrowserWindows.First();
                 await mainWindow.WebContents.Session.ClearStorageDataAsync();
             });
 
 
-            await Electron.IpcMain.On("hideMainOnly", (args) =>
+            Electron.IpcMain.On("hideMainOnly", (args) =>
             {
                 var mainWindow = Electron.WindowManager.BrowserWindows.First();
                 var viewOrWindows = Electron.WindowManager.BrowserWindows;
@@ -457,7 +457,7 @@ namespace AIOTV2.Classes.Services
             });
 
 
-            await Electron.IpcMain.On("exitAppOnly", (args) =>
+            Electron.IpcMain.On("exitAppOnly", (args) =>
             {
                 var windows = Electron.WindowManager.BrowserWindows;
                 var MainWindow = windows.First();
@@ -479,7 +479,7 @@ namespace AIOTV2.Classes.Services
             });
 
 
-            await Electron.IpcMain.On("update-app-now", (args) =>
+            Electron.IpcMain.On("update-app-now", (args) =>
             {
                 string thisAppPath = System.IO.Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
                 string updaterPath = System.IO.Path.Combine(thisAppPath, @"..\..\..\updater.exe");

@@ -1,7 +1,6 @@
 using log4net;
 using AIOTV2.Classes.Constants;
 using AIOTV2.Models;
-using AIOTV2.Models.Constants;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace AIOTV2.Classes.Utils

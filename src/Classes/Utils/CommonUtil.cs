@@ -14,13 +14,11 @@ using System.Net;
 using System.Net.NetworkInformation;
 using System.Text;
 using System.Text.RegularExpressions;
-using AIOTV2.Classes.Enums;
 using AIOTV2.Classes.Helper;
 using AIOTV2.Models;
-using AIOTV2.Models.Constants;
 using static System.Net.Mime.MediaTypeNames;
 using Microsoft.AspNetCore.Routing;
-using AIOTV2.Models.Request;
+using static AIOTV2.Models.Request;
 using System.Text.Json;
 
 namespace AIOTV2.Classes.Utils

@@ -3,6 +3,7 @@ using AIOTV2.Classes.Helper;
 using AIOTV2.Models;
 using DataConversion;
 using SATOPrinterAPI;
+using Printer = SATOPrinterAPI.Printer;
 using System;
 using System.Collections.Generic;
 using System.Linq;
