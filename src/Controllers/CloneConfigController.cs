@@ -145,7 +145,7 @@ namespace AIOTV2.Controllers
                     
                     string clone_Path = FilePathConstant.CLONE_CONFIG_PATH;
                     string temp_Path = FilePathConstant.TEMP_PATH;
-                    string tempFile_Path = temp_Path + "\\clone.pkg";
+                    string tempFile_Path = Path.Combine(temp_Path, "clone.pkg");
                     
                     Directory.CreateDirectory(temp_Path);
                     Directory.CreateDirectory(clone_Path);
@@ -200,7 +200,7 @@ namespace AIOTV2.Controllers
                 if (exportFilePath.value != "")
                 {
                     LoggingUtil.EventLogging("Step", "Started", "CloneConfigController: ExportCloneConfigFile");
-                    string tempFile_Path = FilePathConstant.TEMP_PATH + "\\clone.pkg";
+                    string tempFile_Path = Path.Combine(FilePathConstant.TEMP_PATH, "clone.pkg");
                     if (tempFile_Path != exportFilePath.value)
                     {
                         System.IO.File.Copy(tempFile_Path, Path.GetFullPath(exportFilePath.value), true);

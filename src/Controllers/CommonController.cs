@@ -698,12 +698,12 @@ namespace AIOTV2.Controllers
                 if (fileInfo.value2 == "graphic")
                 {
                     fileDir = FilePathConstant.GRAPHIC_PROFILE_PATH;
-                    filePath = fileDir + "\\" + fileInfo.value + ".DLF";
+                    filePath = Path.Combine(fileDir, fileInfo.value + ".DLF");
                 }
                 else if (fileInfo.value2 == "font")
                 {
                     fileDir = FilePathConstant.FONT_PROFILE_PATH;
-                    filePath = fileDir + "\\" + fileInfo.value + ".DFF";
+                    filePath = Path.Combine(fileDir, fileInfo.value + ".DFF");
                 }
 
                 if (System.IO.File.Exists(filePath))

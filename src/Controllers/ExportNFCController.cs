@@ -71,7 +71,7 @@ namespace AIOTV2.Controllers
             apiResp.RawRequest = JsonConvert.SerializeObject(exportNFCPath);
 
             string TempPath = FilePathConstant.TEMP_PATH;
-            string TempFile = TempPath + "\\" + "YourFile.AIOTNFC";
+            string TempFile = Path.Combine(TempPath, "YourFile.AIOTNFC");
             string errorMessage = "";
             try
             {
@@ -120,8 +120,8 @@ namespace AIOTV2.Controllers
             string errorMessage = "";
             string NFCConfigFolderPath = FilePathConstant.NFC_CONFIG_PATH;
             string TempFolderPath = FilePathConstant.TEMP_PATH;
-            string TempTXTFile = TempFolderPath + "\\" + "YourFile.txt";
-            string TempNFCFile = TempFolderPath + "\\" + "YourFile.AIOTNFC";
+            string TempTXTFile = Path.Combine(TempFolderPath, "YourFile.txt");
+            string TempNFCFile = Path.Combine(TempFolderPath, "YourFile.AIOTNFC");
             StreamWriter writer = null;
             ZipOutputStream zipStream = null;
             try

@@ -121,12 +121,12 @@ namespace AIOTV2.Controllers
                 DirectoryInfo[] printFirmwareDirectory = FirmwareDirectory.GetDirectories();
                 foreach (DirectoryInfo subDir in printFirmwareDirectory)
                 {
-                    DirectoryInfo subDirInfo = new DirectoryInfo(defaultFWPath + "\\" + subDir.Name);
+                    DirectoryInfo subDirInfo = new DirectoryInfo(Path.Combine(defaultFWPath, subDir.Name));
                     DirectoryInfo[] printerSubDir = subDirInfo.GetDirectories();
 
                     foreach (DirectoryInfo printerSeriesDir in printerSubDir)
                     {
-                        DirectoryInfo subPrinterSeriesDirInfo = new DirectoryInfo(defaultFWPath + "\\" + subDir.Name + "\\" + printerSeriesDir.Name);
+                        DirectoryInfo subPrinterSeriesDirInfo = new DirectoryInfo(Path.Combine(defaultFWPath, subDir.Name, printerSeriesDir.Name));
                         FileInfo[] printerSubFileInfo = subPrinterSeriesDirInfo.GetFiles();
 
                         foreach (FileInfo file in printerSubFileInfo)
@@ -224,7 +224,7 @@ namespace AIOTV2.Controllers
 
                 printerModel.series = request.printerSeries;
                 PrinterModelSeries printerModelSeries = GetPrinterPrinterSeries(printerModel);
-                filePath = defaultFWPath + "\\" + request.directory + "\\" + printerModelSeries.PrinterSeries;
+                filePath = Path.Combine(defaultFWPath, request.directory, printerModelSeries.PrinterSeries);
                 if (!Directory.Exists(filePath))
                 {
                     Directory.CreateDirectory(filePath);
@@ -270,7 +270,7 @@ namespace AIOTV2.Controllers
             if (msg == "")
             {
                 Response.ResponseCode = "GEN000";
-                Response.ResponseMessage = filePath + "\\" + request.file_name + "." + request.extension;
+                Response.ResponseMessage = Path.Combine(filePath, request.file_name + "." + request.extension);
             }
             else
             {
@@ -355,7 +355,7 @@ namespace AIOTV2.Controllers
 
                 printerModel.series = request.printerSeries;
                 printerModelSeries = GetPrinterPrinterSeries(printerModel);
-                string filepath = defaultFWPath + "\\" + request.directory + "\\" + printerModelSeries.PrinterSeries + "\\" + request.file_name + "." + request.extension;
+                string filepath = Path.Combine(defaultFWPath, request.directory, printerModelSeries.PrinterSeries, request.file_name + "." + request.extension);
 
                 if (HybridSupport.IsElectronActive)
                 {
@@ -400,7 +400,7 @@ namespace AIOTV2.Controllers
                 printerModelSeries = GetPrinterPrinterSeries(printerModel);
                 if (request.fWPath == null || request.fWPath == "")
                 {
-                    filepath = defaultFWPath + "\\" + request.directory + "\\" + printerModelSeries.PrinterSeries + "\\" + request.file_name + "." + request.extension;
+                    filepath = Path.Combine(defaultFWPath, request.directory, printerModelSeries.PrinterSeries, request.file_name + "." + request.extension);
                 }
                 else
                 {

@@ -276,7 +276,7 @@ namespace AIOTV2.Controllers
                     string directory = AIOTV2.Classes.Constants.FilePathConstant.TEMP_PATH;
                     Directory.CreateDirectory(directory);
                     bmp.MakeTransparent(System.Drawing.Color.White);
-                    bmp.Save(directory + "\\testpic.png", ImageFormat.Png);
+                    bmp.Save(Path.Combine(directory, "testpic.png"), ImageFormat.Png);
                 }
 
                 Classes.Utils.LoggingUtil.EventLogging("Step", "Completed", "SBPLPreviewController: getPreviewImage");
@@ -581,7 +581,7 @@ namespace AIOTV2.Controllers
                                 Bitmap newimage = CreateBmpFromBuffer(image, BitMapSize, iPageSize);
                                 string directory = AIOTV2.Classes.Constants.FilePathConstant.TEMP_PATH;
                                 Directory.CreateDirectory(directory);
-                                newimage.Save(directory + "\\testpic.png", ImageFormat.Png);
+                                newimage.Save(Path.Combine(directory, "testpic.png"), ImageFormat.Png);
                                 return newimage;
                             }
                         }

@@ -316,7 +316,7 @@ namespace AIOTV2.Controllers
                     {
                         throw new UnauthorizedAccessException("Font path is outside the font folders");
                     }
-                    int startIndex = fontPath.LastIndexOf(@"\") + 1;
+                    int startIndex = fontPath.LastIndexOf(Path.DirectorySeparatorChar) + 1;
                     fileName = fontPath.Substring(startIndex, fontPath.Length - startIndex);
                     outArry = System.IO.File.ReadAllBytes(fontPath);
                 }
@@ -524,7 +524,7 @@ namespace AIOTV2.Controllers
 
                 using (MemoryStream m = new MemoryStream())
                 {
-                    string FilePath = FilePathConstant.IMAGE_FILE_PATH + "\\Font_Preview.bmp";
+                    string FilePath = Path.Combine(FilePathConstant.IMAGE_FILE_PATH, "Font_Preview.bmp");
                     Bitmap image = (Bitmap)Bitmap.FromFile(FilePath);
                     image.Save(m, System.Drawing.Imaging.ImageFormat.Png);
                     byte[] imageBytes = m.ToArray();

@@ -448,10 +448,10 @@ namespace AIOTV2.Controllers
 
                     string tempPath = FilePathConstant.TEMP_PATH;
                     Directory.CreateDirectory(tempPath);
-                    SbplConverter.Convert(uploadGraphics.PrinterGraphics.GraphicPath, tempPath + "\\temp.txt",
+                    SbplConverter.Convert(uploadGraphics.PrinterGraphics.GraphicPath, Path.Combine(tempPath, "temp.txt"),
                             true);
-                            byte[] bytes2 = System.IO.File.ReadAllBytes(tempPath + "\\temp.txt");
-                            System.IO.File.Delete(tempPath + "\\temp.txt");
+                            byte[] bytes2 = System.IO.File.ReadAllBytes(Path.Combine(tempPath, "temp.txt"));
+                            System.IO.File.Delete(Path.Combine(tempPath, "temp.txt"));
 
                             UploadGraphicsController.SendGraphics(bytes2, memPos, uploadGraphics.PrinterGraphics.GraphicID, uploadGraphics.PrinterModel);
                         }
@@ -488,7 +488,7 @@ namespace AIOTV2.Controllers
 
                             Directory.CreateDirectory(tempPath);
 
-                            string logoImagePath = tempPath + "\\temporaryImageForosdm3763462.gif";
+                            string logoImagePath = Path.Combine(tempPath, "temporaryImageForosdm3763462.gif");
 
                             byte[] arr;
                             using (MemoryStream ms = new MemoryStream())

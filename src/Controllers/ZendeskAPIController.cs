@@ -21,7 +21,7 @@ namespace AIOTV2.Controllers
                 APIName = "ReportTicketIssue"
             };
 
-            string tempLocation = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "\\AIOTv2Files";
+            string tempLocation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "AIOTv2Files");
             string aiotLogDirName = "AIOTv2Log";
             // The second-level timestamp keeps zip names unique. For example, 250301_14-05-09
             // gives AIOTv2Log_250301_14-05-09.zip.

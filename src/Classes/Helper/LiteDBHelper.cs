@@ -88,13 +88,13 @@ namespace AIOTV2.Classes.Helper
         {
             AppSettings appSettings = ConfigurationHelper.AppSettings;
 
-            PrinterDBConn_string = "Filename=" + FilePathConstant.APPDATA_ROAMING_DB + "\\AIOTV2Printer.db";
+            PrinterDBConn_string = "Filename=" + Path.Combine(FilePathConstant.APPDATA_ROAMING_DB, "AIOTV2Printer.db");
 
-            AppLoggingDBConn_string = "Filename=" + FilePathConstant.APPDATA_ROAMING_DB + "\\AIOTV2AppLogging.db";
+            AppLoggingDBConn_string = "Filename=" + Path.Combine(FilePathConstant.APPDATA_ROAMING_DB, "AIOTV2AppLogging.db");
             // The audit trail and config files live under the common path and use the same
             // configured password. The printer and app-logging files live under roaming AppData
             // with no password.
-            AuditTrailDBConn_string = "Filename=" + FilePathConstant.SATO_COMMON_PATH_DB + "\\AIOTV2AuditTrail.db;Password=" + appSettings.AIOTV2ConfigPassword;
+            AuditTrailDBConn_string = "Filename=" + Path.Combine(FilePathConstant.SATO_COMMON_PATH_DB, "AIOTV2AuditTrail.db") + ";Password=" + appSettings.AIOTV2ConfigPassword;
             ConfigDBConn_string = GetConfigDatabaseSource(appSettings);
 
             InitializeDatabaseConnection(DatabaseType.Printer);
@@ -183,8 +183,8 @@ namespace AIOTV2.Classes.Helper
             bool useShared = UseSharedPrinterDb();
 
             string dbPath = useShared
-                ? FilePathConstant.SATO_COMMON_PATH_DB + "\\AIOTV2Printer.db"
-                : FilePathConstant.APPDATA_ROAMING_DB + "\\AIOTV2Printer.db";
+                ? Path.Combine(FilePathConstant.SATO_COMMON_PATH_DB, "AIOTV2Printer.db")
+                : Path.Combine(FilePathConstant.APPDATA_ROAMING_DB, "AIOTV2Printer.db");
 
             // Already open with correct path — reuse it
             if (_printerDynamicDB != null && _currentPrinterDbPath == dbPath)

@@ -27,13 +27,13 @@ namespace AIOTV2.Classes.Utils
             {
                 // The folder is created on demand, and log4net is reconfigured from log4net.config
                 // on every call.
-                var AIOTLogFilePath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "\\AIOTv2Files\\" + @"AIOTv2Log";
+                var AIOTLogFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "AIOTv2Files", @"AIOTv2Log");
 
                 if (!Directory.Exists(AIOTLogFilePath))
                     Directory.CreateDirectory(AIOTLogFilePath);
 
                 // Set before Configure so a config that refers to LogFileName sees this path.
-                log4net.GlobalContext.Properties["LogFileName"] = AIOTLogFilePath + @"\AIOTv2_Log";
+                log4net.GlobalContext.Properties["LogFileName"] = Path.Combine(AIOTLogFilePath, @"AIOTv2_Log");
                 ILoggerRepository loggerRepository = LogManager.GetRepository(Assembly.GetEntryAssembly());
                 log4net.Config.XmlConfigurator.Configure(loggerRepository, new FileInfo("log4net.config"));
 
