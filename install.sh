@@ -1,0 +1,19 @@
+#!/usr/bin/env bash
+# Installs what the back end, its stand-ins and its tests need on a Debian machine with the .NET SDK,
+# and lays out the folders and files that a Windows install of the program provides.
+set -euo pipefail
+cd "$(dirname "$0")"
+
+export DEBIAN_FRONTEND=noninteractive
+apt-get update -qq
+apt-get install -y -qq gcc libgdiplus fontconfig fonts-dejavu-core >/dev/null
+
+# Folders a Windows install provides: the user's documents and the common-data database folder.
+mkdir -p "$HOME/Documents" /usr/share/SATO/AIOTv2DB
+
+# The user's font folder (SpecialFolder.Fonts is ~/.fonts on Linux) holds a TrueType font.
+mkdir -p "$HOME/.fonts"
+cp -n /usr/share/fonts/truetype/dejavu/DejaVuSans.ttf "$HOME/.fonts/"
+fc-cache -f >/dev/null
+
+dotnet restore tests/BackEnd.Tests

@@ -1,0 +1,57 @@
+using System.Net.Http.Headers;
+using System.Text;
+using AIOTV2;
+using Microsoft.AspNetCore.Hosting;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace BackEnd.Tests
+{
+    /// <summary>
+    /// The back end as Program.CreateWebHostBuilder builds it, on a loopback port, with a home
+    /// folder of its own so that each run starts from empty local databases.
+    /// </summary>
+    public sealed class BackEndHost : IDisposable
+    {
+        public const string Url = "http://127.0.0.1:5055";
+        public static readonly string Home = Path.Combine(Path.GetTempPath(), "backend-tests-" + Guid.NewGuid().ToString("N"));
+
+        private readonly IWebHost _host;
+        public HttpClient Client { get; } = new HttpClient { BaseAddress = new Uri(Url), Timeout = TimeSpan.FromSeconds(120) };
+
+        public BackEndHost()
+        {
+            Directory.CreateDirectory(Path.Combine(Home, "Documents"));
+            Environment.SetEnvironmentVariable("HOME", Home);
+            _host = Program.CreateWebHostBuilder(new string[0]).UseUrls(Url).Build();
+            _host.Start();
+        }
+
+        public async Task<JToken> GetJson(string path)
+        {
+            HttpResponseMessage response = await Client.GetAsync(path);
+            Assert.True(response.IsSuccessStatusCode, $"{path}: {(int)response.StatusCode} {await response.Content.ReadAsStringAsync()}");
+            return JToken.Parse(await response.Content.ReadAsStringAsync());
+        }
+
+        public async Task<JToken> PostJson(string path, object body = null)
+        {
+            var content = new StringContent(JsonConvert.SerializeObject(body ?? new { }), Encoding.UTF8, "application/json");
+            HttpResponseMessage response = await Client.PostAsync(path, content);
+            string text = await response.Content.ReadAsStringAsync();
+            Assert.True(response.IsSuccessStatusCode, $"{path}: {(int)response.StatusCode} {text}");
+            return text.Length == 0 ? JValue.CreateNull() : JToken.Parse(text);
+        }
+
+        public void Dispose()
+        {
+            _host.StopAsync().Wait(TimeSpan.FromSeconds(10));
+            _host.Dispose();
+        }
+    }
+
+    [CollectionDefinition("host")]
+    public class HostCollection : ICollectionFixture<BackEndHost>
+    {
+    }
+}
