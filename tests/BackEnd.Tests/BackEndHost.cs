@@ -1,4 +1,4 @@
-using System.Net.Http.Headers;
+using System.Runtime.InteropServices;
 using System.Text;
 using AIOTV2;
 using Microsoft.AspNetCore.Hosting;
@@ -22,10 +22,16 @@ namespace BackEnd.Tests
         public BackEndHost()
         {
             Directory.CreateDirectory(Path.Combine(Home, "Documents"));
+            // The native stand-ins read the C environment, which Environment.SetEnvironmentVariable
+            // does not reach.
             Environment.SetEnvironmentVariable("HOME", Home);
+            setenv("HOME", Home, 1);
             _host = Program.CreateWebHostBuilder(new string[0]).UseUrls(Url).Build();
             _host.Start();
         }
+
+        [DllImport("libc")]
+        private static extern int setenv(string name, string value, int overwrite);
 
         public async Task<JToken> GetJson(string path)
         {
