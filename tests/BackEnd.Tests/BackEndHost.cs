@@ -21,11 +21,19 @@ namespace BackEnd.Tests
 
         public BackEndHost()
         {
-            Directory.CreateDirectory(Path.Combine(Home, "Documents"));
+            foreach (string folder in new[] { "Documents", ".config", ".local/share" })
+            {
+                Directory.CreateDirectory(Path.Combine(Home, folder));
+            }
             // The native stand-ins read the C environment, which Environment.SetEnvironmentVariable
             // does not reach.
             Environment.SetEnvironmentVariable("HOME", Home);
             setenv("HOME", Home, 1);
+            // A fresh copy of the Config database that the install step puts in place.
+            string configDb = Path.Combine("/usr/share/SATO/AIOTv2DB", "AIOTV2Config.db");
+            Directory.CreateDirectory(Path.GetDirectoryName(configDb));
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "Data", "AIOTV2Config.db"), configDb, true);
+            File.Delete(Path.Combine("/usr/share/SATO/AIOTv2DB", "AIOTV2Printer.db"));
             _host = Program.CreateWebHostBuilder(new string[0]).UseUrls(Url).Build();
             _host.Start();
         }
@@ -47,6 +55,15 @@ namespace BackEnd.Tests
             string text = await response.Content.ReadAsStringAsync();
             Assert.True(response.IsSuccessStatusCode, $"{path}: {(int)response.StatusCode} {text}");
             return text.Length == 0 ? JValue.CreateNull() : JToken.Parse(text);
+        }
+
+        public async Task<HttpResponseMessage> Send(HttpMethod method, string path, object body)
+        {
+            var request = new HttpRequestMessage(method, path)
+            {
+                Content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json"),
+            };
+            return await Client.SendAsync(request);
         }
 
         public void Dispose()

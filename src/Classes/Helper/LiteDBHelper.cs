@@ -88,7 +88,9 @@ namespace AIOTV2.Classes.Helper
         {
             AppSettings appSettings = ConfigurationHelper.AppSettings;
 
-            PrinterDBConn_string = "Filename=" + Path.Combine(FilePathConstant.APPDATA_ROAMING_DB, "AIOTV2Printer.db");
+            // Shared connections, as LiteDB 4 opened files by default: the roaming printer file is
+            // also opened by GetPrinterDatabaseSource.
+            PrinterDBConn_string = "Filename=" + Path.Combine(FilePathConstant.APPDATA_ROAMING_DB, "AIOTV2Printer.db") + ";Connection=shared";
 
             AppLoggingDBConn_string = "Filename=" + Path.Combine(FilePathConstant.APPDATA_ROAMING_DB, "AIOTV2AppLogging.db");
             // The audit trail and config files live under the common path and use the same
@@ -176,7 +178,8 @@ namespace AIOTV2.Classes.Helper
 
         /// <summary>
         /// Chooses between the common-path and the roaming AIOTV2Printer.db on every call. The
-        /// instance is a separate one opened from a bare path, not from PrinterDBConn_string.
+        /// instance is a separate one opened from the path alone, not from PrinterDBConn_string,
+        /// over a shared connection like that one.
         /// </summary>
         private static LiteDatabase GetPrinterDatabaseSource()
         {
@@ -194,7 +197,7 @@ namespace AIOTV2.Classes.Helper
 
             // First time or path changed — dispose old instance if needed
             _printerDynamicDB?.Dispose();
-            _printerDynamicDB = new LiteDatabase(dbPath);
+            _printerDynamicDB = new LiteDatabase("Filename=" + dbPath + ";Connection=shared");
             _currentPrinterDbPath = dbPath;
             return _printerDynamicDB;
         }
