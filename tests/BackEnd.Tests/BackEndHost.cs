@@ -57,6 +57,15 @@ namespace BackEnd.Tests
             return text.Length == 0 ? JValue.CreateNull() : JToken.Parse(text);
         }
 
+        /// <summary>Posts JSON and answers the body as it came, for jobs that return plain strings.</summary>
+        public async Task<string> PostText(string path, object body)
+        {
+            HttpResponseMessage response = await Send(HttpMethod.Post, path, body);
+            string text = await response.Content.ReadAsStringAsync();
+            Assert.True(response.IsSuccessStatusCode, $"{path}: {(int)response.StatusCode} {text}");
+            return text;
+        }
+
         public async Task<HttpResponseMessage> Send(HttpMethod method, string path, object body)
         {
             var request = new HttpRequestMessage(method, path)
