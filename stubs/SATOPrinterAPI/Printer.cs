@@ -223,29 +223,28 @@ namespace SATOPrinterAPI
             stream.Flush();
         }
 
+        /// <summary>
+        /// Reads until the reply is whole or the receive timeout passes; a read that outlives the
+        /// timeout is left to end when the link is closed.
+        /// </summary>
         private byte[] ReadReply(Stream stream)
         {
             var reply = new MemoryStream();
             byte[] buffer = new byte[65536];
-            using var cancel = new CancellationTokenSource();
-            if (_receiveTimeout != Timeout.Infinite)
+            Task timeout = Task.Delay(_receiveTimeout);
+            while (!IsWhole(reply))
             {
-                cancel.CancelAfter(_receiveTimeout);
-            }
-            try
-            {
-                while (!IsWhole(reply))
+                Task<int> reading = stream.ReadAsync(buffer, 0, buffer.Length);
+                if (Task.WhenAny(reading, timeout).GetAwaiter().GetResult() != reading)
                 {
-                    int read = stream.ReadAsync(buffer, 0, buffer.Length, cancel.Token).GetAwaiter().GetResult();
-                    if (read == 0)
-                    {
-                        break;
-                    }
-                    reply.Write(buffer, 0, read);
+                    break;
                 }
-            }
-            catch (OperationCanceledException)
-            {
+                int read = reading.GetAwaiter().GetResult();
+                if (read == 0)
+                {
+                    break;
+                }
+                reply.Write(buffer, 0, read);
             }
             return reply.ToArray();
         }
