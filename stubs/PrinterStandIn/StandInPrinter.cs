@@ -25,6 +25,7 @@ namespace PrinterStandIn
         private static readonly Encoding Bytes = Encoding.Latin1;
         private static readonly string[] Roles = { "", "manager", "service", "factory" };
 
+        private const int ReplyChunk = 1024;
         private readonly Options _options;
         private readonly object _lock = new object();
         private TcpListener _listener;
@@ -51,10 +52,11 @@ namespace PrinterStandIn
         {
             _options = options;
             AuthenticationEnabled = options.AuthenticationEnabled;
-            Settings["IL"] = Rows("IPv4_ADDRESS_LAN:127.0.0.1", "SUBNET_MASK_LAN:255.0.0.0", "MACADDRESS:02:00:00:00:00:01", "DHCP_LAN:0");
-            Settings["IW"] = Rows("IPv4_ADDRESS_WLAN:0.0.0.0", "MACADDRESS:02:00:00:00:00:02", "SSID:", "DHCP_WLAN:1");
+            Settings["IL"] = Rows("IPv4_ADDRESS_LAN:127.0.0.1", "MACADDRESS:02:00:00:00:00:01", "DHCPv4_LAN:0", "IPv4_SUBNETMASK_LAN:255.0.0.0", "IPv4_DEFGATEWAY_LAN:0.0.0.0", "PROTOCOL:0");
+            Settings["IW"] = Rows("IPv4_ADDRESS_WLAN:0.0.0.0", "MACADDRESS:02:00:00:00:00:02", "DHCPv4_WLAN:1", "IPv4_SUBNETMASK_WLAN:255.255.255.0", "WLANMODE:0", "ESSID:Labels");
             Settings["PR"] = Rows("PRINT_SPEED:6", "PRINT_DARKNESS:3", "PRINT_MODE:TT");
-            Settings["CA"] = Rows("CURRENTSTATUS:1");
+            Settings["CA"] = Rows("SPEED:6", "LEVEL:3", "TYPE:0", "SENSOR:0", "LANGUAGE:EN", "UNIT:0", "CURRENTSTATUS:1");
+            Settings["SB"] = Rows("PROTOCOL:0", "STATUS5:0");
         }
 
         private static List<KeyValuePair<string, string>> Rows(params string[] rows) =>
@@ -156,12 +158,17 @@ namespace PrinterStandIn
                 {
                     byte[] reply = Bytes.GetBytes(Handle(Bytes.GetString(message.ToArray())));
                     message.Clear();
-                    if (reply.Length > 0)
+                    // A long reply goes out in chunks, as a printer sends it.
+                    for (int sent = 0; sent < reply.Length; sent += ReplyChunk)
                     {
                         try
                         {
-                            await stream.WriteAsync(reply, 0, reply.Length, stop);
+                            await stream.WriteAsync(reply, sent, Math.Min(ReplyChunk, reply.Length - sent), stop);
                             await stream.FlushAsync(stop);
+                            if (sent + ReplyChunk < reply.Length)
+                            {
+                                await Task.Delay(20, stop);
+                            }
                         }
                         catch (Exception)
                         {
@@ -266,7 +273,7 @@ namespace PrinterStandIn
 
         private string HandleDc2(string command)
         {
-            command = command.TrimEnd(EOT, '\r', '\n');
+            command = command.TrimEnd(EOT);
             string name = command.Length >= 2 ? command.Substring(0, 2) : command;
             string rest = command.Length > 3 ? command.Substring(3) : "";
             switch (name)
@@ -289,6 +296,9 @@ namespace PrinterStandIn
                     return ACK.ToString();
                 case "DA":
                     return InstallPackage(rest);
+                case "PK":
+                    // The clone package: every settings group, after the separator comma.
+                    return Frame("PK," + "CLONE " + _options.Model + "\r\n" + Dump(""));
                 default:
                     return HandleFileCommand(name, rest) ?? NAK.ToString();
             }
@@ -315,20 +325,55 @@ namespace PrinterStandIn
             return dump.ToString();
         }
 
-        /// <summary>PA,length,ID,length,rows: writes the rows into the group; CA password rows are checked, not stored.</summary>
+        /// <summary>
+        /// PA,length, then one or more ID,length,rows segments (joined by commas): writes each
+        /// group's KEY:VALUE rows; the CA password rows are checked, not stored.
+        /// </summary>
         private string Apply(string content)
         {
-            string[] parts = content.Split(',', 4);
-            if (parts.Length < 4 || Locked)
+            int comma = content.IndexOf(',');
+            if (comma < 0 || Locked)
             {
                 return NAK.ToString();
             }
-            string id = parts[1];
-            var rows = parts[3].Split('\n').Select(r => r.TrimEnd('\r')).Where(r => r.Contains(':')).Select(r => r.Split(':', 2)).ToList();
-            if (rows.Count == 0)
+            string body = content.Substring(comma + 1);
+            var segments = new List<(string Id, string Rows)>();
+            int at = 0;
+            while (at < body.Length)
             {
-                return NAK.ToString();
+                string[] head = body.Substring(at).Split(',', 3);
+                if (head.Length < 3 || !int.TryParse(head[1], out int length) || head[2].Length < length)
+                {
+                    return NAK.ToString();
+                }
+                segments.Add((head[0], head[2].Substring(0, length)));
+                at += head[0].Length + head[1].Length + 2 + length;
+                if (at < body.Length && body[at] == ',')
+                {
+                    at++;
+                }
+                else if (at < body.Length && body.Substring(at).Trim('\r', '\n').Length > 0)
+                {
+                    return NAK.ToString();
+                }
+                else
+                {
+                    break;
+                }
             }
+            foreach (var (id, text) in segments)
+            {
+                if (!ApplyRows(id, text))
+                {
+                    return NAK.ToString();
+                }
+            }
+            return segments.Count > 0 ? ACK.ToString() : NAK.ToString();
+        }
+
+        private bool ApplyRows(string id, string text)
+        {
+            var rows = text.Split('\n').Select(r => r.TrimEnd('\r')).Where(r => r.Contains(':')).Select(r => r.Split(':', 2)).ToList();
             if (!Settings.TryGetValue(id, out var group))
             {
                 Settings[id] = group = new List<KeyValuePair<string, string>>();
@@ -340,7 +385,7 @@ namespace PrinterStandIn
                 {
                     if (value != _options.Password)
                     {
-                        return NAK.ToString();
+                        return false;
                     }
                     continue;
                 }
@@ -363,7 +408,7 @@ namespace PrinterStandIn
                     group.Add(pair);
                 }
             }
-            return ACK.ToString();
+            return true;
         }
 
         private string DeviceInfo() =>

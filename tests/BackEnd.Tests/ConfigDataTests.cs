@@ -51,11 +51,11 @@ namespace BackEnd.Tests
         public async Task PrinterConfig_settings_come_from_the_first_config_or_the_one_asked_for()
         {
             JToken defaults = await _host.GetJson("api/PrinterConfig/DefaultSettings");
-            Assert.Equal(new[] { "PRINTING", "INTERFACE" }, defaults.Select(s => (string)s["name"]));
+            Assert.Equal(new[] { "PR", "IL" }, defaults.Select(s => (string)s["name"]));
 
             JToken sxr = (await _host.GetJson("api/PrinterConfig")).First(c => (string)c["series"] == "CL4-SXR Series");
             JToken settings = await _host.GetJson("api/PrinterConfig/GetSettingsByID?id=" + ObjectIdOf(sxr));
-            Assert.Equal(new[] { "PRINTING" }, settings.Select(s => (string)s["name"]));
+            Assert.Equal(new[] { "PR" }, settings.Select(s => (string)s["name"]));
         }
 
         [Fact]
@@ -78,7 +78,7 @@ namespace BackEnd.Tests
             JToken rules = await _host.GetJson("api/SaveAndApply");
             Assert.Equal(2, rules.Count());
             JToken identifiers = await _host.GetJson("api/SaveAndApply/GetIdentifierByPrinterSeries?printerSeries=CL4NX Series");
-            Assert.Equal(new[] { "PRINTING", "INTERFACE" }, identifiers.Select(i => (string)i["identifier"]));
+            Assert.Equal(new[] { "PR", "IL", "IW" }, identifiers.Select(i => (string)i["identifier"]));
             Assert.Equal(404, (int)(await _host.Client.GetAsync("api/SaveAndApply/GetIdentifierByPrinterSeries?printerSeries=Unknown")).StatusCode);
         }
 

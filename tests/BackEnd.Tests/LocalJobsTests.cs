@@ -18,7 +18,7 @@ namespace BackEnd.Tests
         private static string WriteConfigFile(string series)
         {
             string path = Path.Combine(BackEndHost.Home, "Documents", series + "-config.xml");
-            File.WriteAllText(path, $"<LantaLor>\n\t<Model>\n\t\tCL4NX 203dpi\n\t</Model>\n\t<FirmwareVer>\n\t\t1.13.2-r1\n\t</FirmwareVer>\n\t<Series>\n\t\t{series}\n\t</Series>\n<Identifier>\n<PRINTING>\n\tPRINT_SPEED:6\n</PRINTING>\n<UNKNOWN>\n\tX:1\n</UNKNOWN>\n</Identifier>\n</LantaLor>");
+            File.WriteAllText(path, $"<LantaLor>\n\t<Model>\n\t\tCL4NX 203dpi\n\t</Model>\n\t<FirmwareVer>\n\t\t1.13.2-r1\n\t</FirmwareVer>\n\t<Series>\n\t\t{series}\n\t</Series>\n<Identifier>\n<PR>\n\tPRINT_SPEED:6\n</PR>\n<UNKNOWN>\n\tX:1\n</UNKNOWN>\n</Identifier>\n</LantaLor>");
             return path;
         }
 
@@ -52,7 +52,7 @@ namespace BackEnd.Tests
             string csv = Path.Combine(BackEndHost.Home, "Documents", "summary.csv");
             var summary = new
             {
-                FilePath = csv, Identifier = "PRINTING", TranslatedName = "Printing", AppLanguage = "en",
+                FilePath = csv, Identifier = "PR", TranslatedName = "Printing", AppLanguage = "en",
                 ApplySummary = new { SuccessSettings = new[] { new { SettingKey = "PRINT_SPEED", OriginalSettingKey = "PRINT_SPEED", SourceValue = "6", TargetValue = "6" } }, FailedSettings = new object[0], ExcludedSettings = new object[0], OnlyInTargetSettings = new object[0] },
             };
             (await _host.Send(HttpMethod.Post, "api/SaveAndApply/ExportApplySummaryToCSV", summary)).EnsureSuccessStatusCode();
@@ -164,10 +164,10 @@ namespace BackEnd.Tests
         [Fact]
         public async Task GetSingleCommand_and_GetNexusNetworkCommand_build_PA_commands_with_lengths()
         {
-            var config = new { configValues = new[] { new { name = "SPEED", value = "6", identifier = "PRINTING" } } };
+            var config = new { configValues = new[] { new { name = "SPEED", value = "6", identifier = "PR" } } };
             string single = await _host.PostText("api/BuildCommand/x", config);
             string settings = "SPEED:6" + Environment.NewLine;
-            string second = $"PRINTING,{settings.Length},{settings}";
+            string second = $"PR,{settings.Length},{settings}";
             Assert.Equal($"\u0012PA,{second.Length},{second}", single);
 
             string nexus = await _host.PostText("api/BuildCommand/GetNexusNetworkCommand", config);
