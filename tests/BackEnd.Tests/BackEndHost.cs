@@ -34,7 +34,7 @@ namespace BackEnd.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(configDb));
             File.Copy(Path.Combine(AppContext.BaseDirectory, "Data", "AIOTV2Config.db"), configDb, true);
             File.Delete(Path.Combine("/usr/share/SATO/AIOTv2DB", "AIOTV2Printer.db"));
-            _host = Program.CreateWebHostBuilder(new string[0]).UseUrls(Url).Build();
+            _host = AIOTV2.Program.CreateWebHostBuilder(new string[0]).UseUrls(Url).Build();
             _host.Start();
         }
 
