@@ -6,7 +6,7 @@ cd "$(dirname "$0")"
 
 export DEBIAN_FRONTEND=noninteractive
 apt-get update -qq
-apt-get install -y -qq gcc libgdiplus fontconfig fonts-dejavu-core >/dev/null
+apt-get install -y -qq gcc libgdiplus fontconfig fonts-dejavu-core openssl ca-certificates >/dev/null
 
 # Folders a Windows install provides: the user's documents, roaming and local application data,
 # and the common-data database folder. GetFolderPath answers "" for a folder that does not exist.
@@ -19,5 +19,21 @@ fc-cache -f >/dev/null
 
 # The Config database that a Windows installer ships (see README).
 cp -n src/Data/AIOTV2Config.db /usr/share/SATO/AIOTv2DB/
+
+# The TLS certificate of the sign-in and ticket stand-ins (stubs/OnlineServices), trusted by this
+# machine, and the ticket service's host name (ZendeskSubdomain "local") on loopback.
+certs=/usr/local/share/backend-standins
+if [ ! -f "$certs/cert.pem" ]; then
+  mkdir -p "$certs"
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -keyout "$certs/key.pem" -out "$certs/cert.pem" \
+    -subj "/CN=Back end stand-ins" \
+    -addext "subjectAltName=IP:127.0.0.1,DNS:localhost,DNS:local.zendesk.com" \
+    -addext "basicConstraints=critical,CA:TRUE" \
+    -addext "keyUsage=critical,digitalSignature,keyEncipherment,keyCertSign" \
+    -addext "extendedKeyUsage=serverAuth" 2>/dev/null
+  cp "$certs/cert.pem" /usr/local/share/ca-certificates/backend-standins.crt
+  update-ca-certificates >/dev/null
+fi
+grep -q "local.zendesk.com" /etc/hosts || echo "127.0.0.1 local.zendesk.com" >> /etc/hosts
 
 dotnet restore tests/BackEnd.Tests

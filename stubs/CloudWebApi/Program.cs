@@ -3,6 +3,6 @@
 using CloudWebApi;
 
 string url = args.SkipWhile(a => a != "--urls").Skip(1).FirstOrDefault() ?? "http://127.0.0.1:5101";
-await using var cloud = CloudService.Start(url, Path.Combine(AppContext.BaseDirectory, "seed.json"), Console.Out);
+await using var cloud = CloudService.Start(url, Path.Combine(AppContext.BaseDirectory, "CloudWebApi.seed.json"), Console.Out);
 Console.WriteLine("cloud web API on " + url);
 await cloud.App.WaitForShutdownAsync();

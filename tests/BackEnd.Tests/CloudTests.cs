@@ -19,7 +19,7 @@ namespace BackEnd.Tests
             _host.GetJson("api/Common/GetCommonInfo").GetAwaiter().GetResult();
         }
 
-        public static CloudService StartCloud() => CloudService.Start("http://127.0.0.1:5101", Path.Combine(AppContext.BaseDirectory, "seed.json"));
+        public static CloudService StartCloud() => CloudService.Start("http://127.0.0.1:5101", Path.Combine(AppContext.BaseDirectory, "CloudWebApi.seed.json"));
 
         public void Dispose()
         {
