@@ -19,6 +19,8 @@ namespace PrinterStandIn
             public bool AuthenticationEnabled { get; set; }
             public string Password { get; set; } = "0000";
             public bool Usb { get; set; }
+            public string Address { get; set; } = "127.0.0.1";
+            public bool Https { get; set; }
         }
 
         private const char STX = '\x02', ETX = '\x03', EOT = '\x04', ACK = '\x06', NAK = '\x15', DC2 = '\x12', ESC = '\x1B';
@@ -64,9 +66,14 @@ namespace PrinterStandIn
 
         public void Start()
         {
-            _listener = new TcpListener(IPAddress.Loopback, _options.Port);
+            IPAddress address = IPAddress.Parse(_options.Address);
+            _listener = new TcpListener(address, _options.Port);
             _listener.Start();
-            _discovery = new UdpClient(new IPEndPoint(IPAddress.Loopback, Port));
+            _discovery = new UdpClient(new IPEndPoint(address, Port));
+            if (_options.Https)
+            {
+                _ = ServeWebPages(address);
+            }
             _ = AcceptLoop();
             _ = DiscoveryLoop();
             if (_options.Usb)
@@ -183,20 +190,24 @@ namespace PrinterStandIn
             }
         }
 
-        /// <summary>True while a DC2 DA,name,length, header has come with fewer bytes than it announced.</summary>
+        /// <summary>
+        /// True while a DC2 DA,name,length, or DE,app,type,name,length, header has come with fewer
+        /// bytes than it announced.
+        /// </summary>
         private static bool AwaitsPackageBytes(List<byte> message)
         {
-            if (message.Count < 4 || message[0] != DC2 || message[1] != 'D' || message[2] != 'A' || message[3] != ',')
+            if (message.Count < 4 || message[0] != DC2 || message[1] != 'D' || (message[2] != 'A' && message[2] != 'E') || message[3] != ',')
             {
                 return false;
             }
-            string head = Bytes.GetString(message.Take(Math.Min(message.Count, 512)).ToArray());
-            string[] parts = head.Split(',', 4);
-            if (parts.Length < 4 || !int.TryParse(parts[2], out int length))
+            int fields = message[2] == 'A' ? 2 : 4;
+            string head = Bytes.GetString(message.Skip(4).Take(Math.Min(message.Count - 4, 512)).ToArray());
+            string[] parts = head.Split(',', fields + 1);
+            if (parts.Length <= fields || !int.TryParse(parts[fields - 1], out int length))
             {
                 return false;
             }
-            int headerLength = parts[0].Length + parts[1].Length + parts[2].Length + 3;
+            int headerLength = 4 + parts.Take(fields).Sum(p => p.Length + 1);
             return message.Count < headerLength + length;
         }
 
@@ -222,31 +233,39 @@ namespace PrinterStandIn
             }
         }
 
+        /// <summary>One or more ESC A..ESC Z jobs; a job with no end is refused.</summary>
         private string HandleJobs(string message)
         {
             char esc = message[0];
             var replies = new StringBuilder();
-            int start = 0;
-            while (start < message.Length)
+            List<string> job = null;
+            foreach (string command in Commands(message, esc))
             {
-                int end = message.IndexOf(esc + "Z", start, StringComparison.Ordinal);
-                if (!message.Substring(start).StartsWith(esc + "A") || end < 0)
+                if (command == "A")
                 {
-                    replies.Append(NAK);
-                    break;
+                    job = new List<string>();
                 }
-                string job = message.Substring(start + 2, end - start - 2);
-                replies.Append(HandleJob(job, esc));
-                start = end + 2;
+                else if (command == "Z" && job != null)
+                {
+                    replies.Append(HandleJob(job));
+                    job = null;
+                }
+                else
+                {
+                    job?.Add(command);
+                }
+            }
+            if (job != null)
+            {
+                replies.Append(NAK);
             }
             return replies.ToString();
         }
 
-        /// <summary>The body of one ESC A..ESC Z job, its commands each led by ESC (or ^ in the SBPL2 form).</summary>
-        private string HandleJob(string job, char esc)
+        /// <summary>The commands of one job, each without its leading ESC (or ^ in the SBPL2 form).</summary>
+        private string HandleJob(List<string> commands)
         {
-            Jobs.Add(job.Replace(esc, ESC));
-            string[] commands = job.Split(esc, StringSplitOptions.RemoveEmptyEntries);
+            Jobs.Add(string.Concat(commands.Select(c => ESC + c)));
             foreach (string command in commands)
             {
                 if (command == "@" || command == "]")
@@ -259,14 +278,10 @@ namespace PrinterStandIn
                 }
                 else
                 {
-                    string extra = HandleJobCommand(command);
-                    if (extra != null)
-                    {
-                        return extra;
-                    }
+                    HandleJobCommand(command);
                 }
             }
-            return ACK.ToString();
+            return AfterLabel(commands) ?? ACK.ToString();
         }
 
         private string Frame(string body) => STX + body + ETX;
@@ -285,8 +300,9 @@ namespace PrinterStandIn
                 case "PA":
                     return Apply(rest);
                 case "DU":
-                case "PC":
                     return Frame(DeviceInfo());
+                case "PC":
+                    return Frame(DeviceInfo() + GraphicsSlots());
                 case "PS":
                     return Authenticate(rest);
                 case "DC":
@@ -477,6 +493,7 @@ namespace PrinterStandIn
         {
             _stop.Cancel();
             _listener?.Stop();
+            _web?.Stop();
             _discovery?.Dispose();
             StopPseudoTerminal();
         }
