@@ -1601,7 +1601,7 @@ public IActionResult GetPrinterGraphicsList(CommonSendCommand commonSendCommand)
 
             //Print...
 
-            SendCommandHelper.SendCommandPrinterAPI(sATOPrinterAPIInstance, (byte[])byteArray.ToArray(typeof(byte)), false, printer.tcpEncryption);
+            SendCommandHelper.SendCommandPrinterAPI(sATOPrinterAPIInstance, byteArray.Cast<object>().Select(Convert.ToByte).ToArray(), false, printer.tcpEncryption);
         }
 
         #endregion
@@ -1651,7 +1651,7 @@ public IActionResult GetPrinterGraphicsList(CommonSendCommand commonSendCommand)
             byteArray.Add(0x5A); // 'Z'
 
             //Delete Command
-            SendCommandHelper.SendCommandPrinterAPI(sATOPrinterAPIInstance, (byte[])byteArray.ToArray(typeof(byte)), false, printer.tcpEncryption);
+            SendCommandHelper.SendCommandPrinterAPI(sATOPrinterAPIInstance, byteArray.Cast<object>().Select(Convert.ToByte).ToArray(), false, printer.tcpEncryption);
         }
 
 

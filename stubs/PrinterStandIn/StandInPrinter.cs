@@ -216,7 +216,11 @@ namespace PrinterStandIn
         {
             lock (_lock)
             {
-                // A whole job may come wrapped in STX..ETX.
+                // A whole job may come wrapped in STX..ETX, and padding after it is ignored.
+                if (message.StartsWith(STX))
+                {
+                    message = message.TrimEnd('\0');
+                }
                 if (message.Length > 1 && message[0] == STX && message[message.Length - 1] == ETX)
                 {
                     message = message.Substring(1, message.Length - 2);

@@ -21,10 +21,12 @@ namespace BackEnd.Tests
 
         public BackEndHost()
         {
-            foreach (string folder in new[] { "Documents", ".config", ".local/share" })
+            foreach (string folder in new[] { "Documents", ".config", ".local/share", ".fonts" })
             {
                 Directory.CreateDirectory(Path.Combine(Home, folder));
             }
+            // The user's font folder holds a TrueType font, as install.sh gives the real home.
+            File.Copy("/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf", Path.Combine(Home, ".fonts", "DejaVuSans.ttf"));
             // The native stand-ins read the C environment, which Environment.SetEnvironmentVariable
             // does not reach.
             Environment.SetEnvironmentVariable("HOME", Home);
@@ -80,6 +82,12 @@ namespace BackEnd.Tests
             _host.StopAsync().Wait(TimeSpan.FromSeconds(10));
             _host.Dispose();
         }
+    }
+
+    internal static class JTokenExtensions
+    {
+        /// <summary>A property by name in any letter case, as the jobs' JSON names vary.</summary>
+        public static JToken Get(this JToken token, string name) => ((JObject)token).GetValue(name, StringComparison.OrdinalIgnoreCase);
     }
 
     [CollectionDefinition("host")]
