@@ -324,11 +324,11 @@ namespace PrinterStandIn
             }
         }
 
-        private string StatusFields()
-        {
-            int queued = 0;
-            return $"PG,PS{(Online ? 0 : 4)},RS0,RE1,PE1,EN00,BT2,CS{(AuthenticationEnabled ? 1 : 0)},LG{LoggedInRole},Q{queued:D6}";
-        }
+        /// <summary>Labels waiting to print; while there are any the printer is not on standby.</summary>
+        public int Queued { get; set; }
+
+        private string StatusFields() =>
+            $"PG,PS{(Queued > 0 ? 2 : Online ? 0 : 4)},RS0,RE1,PE1,EN00,BT2,CS{(AuthenticationEnabled ? 1 : 0)},LG{LoggedInRole},Q{Queued:D6}";
 
         private bool Locked => AuthenticationEnabled && LoggedInRole == 0;
 
