@@ -27,7 +27,7 @@ namespace PrinterStandIn
         private static readonly Encoding Bytes = Encoding.Latin1;
         private static readonly string[] Roles = { "", "manager", "service", "factory" };
 
-        private const int ReplyChunk = 1024;
+        private const int ReplyChunk = 8192;
         private readonly Options _options;
         private readonly object _lock = new object();
         private TcpListener _listener;
@@ -174,7 +174,7 @@ namespace PrinterStandIn
                             await stream.FlushAsync(stop);
                             if (sent + ReplyChunk < reply.Length)
                             {
-                                await Task.Delay(20, stop);
+                                await Task.Delay(2, stop);
                             }
                         }
                         catch (Exception)

@@ -26,10 +26,14 @@ namespace BackEnd.Tests
             ipaddress = address, portno = (port ?? _printer.Port).ToString(), SBPLProtocol = "0",
         };
 
-        /// <summary>The share of dark pixels in the preview, which the drawn text makes more than none.</summary>
+        /// <summary>
+        /// The share of dark pixels in the preview, which the drawn text makes more than none; the
+        /// label's bottom edge must be there too, so a preview cut short fails.
+        /// </summary>
         private static double Ink(string dataUrl)
         {
             using var image = new Bitmap(new MemoryStream(Convert.FromBase64String(dataUrl.Substring(dataUrl.IndexOf(',') + 1))));
+            Assert.True(image.GetPixel(image.Width / 2, image.Height - 1).GetBrightness() < 0.5f);
             int dark = 0;
             for (int y = 0; y < image.Height; y += 2)
             {
