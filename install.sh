@@ -7,6 +7,7 @@ cd "$(dirname "$0")"
 export DEBIAN_FRONTEND=noninteractive
 apt-get update -qq
 apt-get install -y -qq gcc libgdiplus fontconfig fonts-dejavu-core openssl ca-certificates >/dev/null
+command -v node >/dev/null || apt-get install -y -qq nodejs npm >/dev/null
 
 # Folders a Windows install provides: the user's documents, roaming and local application data,
 # and the common-data database folder. GetFolderPath answers "" for a folder that does not exist.
@@ -35,5 +36,8 @@ if [ ! -f "$certs/cert.pem" ]; then
   update-ca-certificates >/dev/null
 fi
 grep -q "local.zendesk.com" /etc/hosts || echo "127.0.0.1 local.zendesk.com" >> /etc/hosts
+
+# The stand-in Electron shell's packages.
+(cd stubs/ElectronShell && npm ci --no-audit --no-fund >/dev/null)
 
 dotnet restore tests/BackEnd.Tests

@@ -116,6 +116,9 @@ namespace AIOTV2.Classes.Services
             {
                 Electron.IpcMain.Send(mainWindow, "dalvafen-auth-login-defaultbrowser-reply", url);
             }
+            // The callback came: the sign-in timeout stops waiting for it.
+            _authCompleted = true;
+            _loginCts?.Cancel();
 
             switch (code)
             {
@@ -482,8 +485,8 @@ namespace AIOTV2.Classes.Services
             Electron.IpcMain.On("update-app-now", (args) =>
             {
                 string thisAppPath = System.IO.Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName);
-                string updaterPath = System.IO.Path.Combine(thisAppPath, @"..\..\..\updater.exe");
-                string mainAppPath = System.IO.Path.Combine(thisAppPath, @"..\..\Main.exe");
+                string updaterPath = System.IO.Path.Combine(thisAppPath, "..", "..", "..", "updater.exe");
+                string mainAppPath = System.IO.Path.Combine(thisAppPath, "..", "..", "Main.exe");
                 string arguments = "/checknow -minuseractions -restartapp \"" + mainAppPath + "\"";
 
                 Thread.Sleep(1000); //Wait to ensure file is not in use        
