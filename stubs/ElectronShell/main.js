@@ -5,7 +5,10 @@
 // follow redirects; nothing is rendered.
 //
 // Usage: node main.js --backend <BackEnd.dll> [--socket-port 8000] [--web-port 8001]
-//          [--save-path <path>] [--open-path <path>] [--message-box-response 0]
+//          [--save-path <path>] [--open-path <path>] [--message-box-response 0] [--install <folder>]
+// With --install, the shell lays itself out as an installed app does: the back end's files in
+// <folder>/app/resources/bin (hard links), started from its own executable there, and the
+// updater (updater.sh beside this file, which records how it was started) as <folder>/updater.exe.
 // Standard output: one JSON object a line for each thing the shell did or was asked to show.
 // Standard input: one JSON command a line, as the renderer or the user would act:
 //   {"ipc": "<channel>", "args": <value>}       the renderer sends an IPC message
@@ -85,7 +88,10 @@ async function load(win, url, method = 'GET', body = null) {
     win.readyShown = true;
     emit('browserWindow-ready-to-show' + win.id);
   }
-  if (win.listeners.didFinishLoad) emit('webContents-didFinishLoad' + win.id);
+  if (win.listeners.didFinishLoad) {
+    win.finishDelivered = true;
+    emit('webContents-didFinishLoad' + win.id);
+  }
 }
 
 function closeWindow(win, how) {
@@ -136,7 +142,17 @@ io.on('connection', (socket) => {
       socket.emit('browserWindow-ready-to-show' + id);
     }
   });
-  socket.on('register-webContents-didFinishLoad', (id) => { const win = windows.get(id); if (win) win.listeners.didFinishLoad = true; });
+  // A page that finished loading before the listener came still reports its first load, as a
+  // real page's load outlasts the bridge's round trip.
+  socket.on('register-webContents-didFinishLoad', (id) => {
+    const win = windows.get(id);
+    if (!win) return;
+    win.listeners.didFinishLoad = true;
+    if (win.loaded && !win.finishDelivered) {
+      win.finishDelivered = true;
+      socket.emit('webContents-didFinishLoad' + id);
+    }
+  });
   socket.on('register-browserWindow-closed', (id) => { const win = windows.get(id); if (win) win.listeners.closed = true; });
 
   socket.on('browserWindowRemoveMenu', windowCall('menu-removed', (w) => { w.menu = false; }));
@@ -232,9 +248,28 @@ readline.createInterface({ input: process.stdin }).on('line', async (line) => {
   }
 });
 
+function linkTree(from, to) {
+  fs.mkdirSync(to, { recursive: true });
+  for (const entry of fs.readdirSync(from, { withFileTypes: true })) {
+    const source = path.join(from, entry.name);
+    const target = path.join(to, entry.name);
+    if (entry.isDirectory()) linkTree(source, target);
+    else fs.linkSync(source, target);
+  }
+}
+
+function install(folder, backendPath) {
+  const bin = path.join(folder, 'app', 'resources', 'bin');
+  linkTree(path.dirname(backendPath), bin);
+  fs.copyFileSync(path.join(__dirname, 'updater.sh'), path.join(folder, 'updater.exe'));
+  fs.chmodSync(path.join(folder, 'updater.exe'), 0o755);
+  return path.join(bin, path.basename(backendPath, '.dll'));
+}
+
 server.listen(Number(options.socketPort), '127.0.0.1', () => {
   report('shell-started', { socketPort: Number(options.socketPort), webPort: Number(options.webPort), pid: process.pid });
-  const backendPath = path.resolve(options.backend);
+  let backendPath = path.resolve(options.backend);
+  if (options.install) backendPath = install(path.resolve(options.install), backendPath);
   const args = [`/electronPort=${options.socketPort}`, `/electronWebPort=${options.webPort}`];
   backend = backendPath.endsWith('.dll')
     ? spawn('dotnet', [backendPath, ...args], { cwd: path.dirname(backendPath), stdio: ['ignore', 'pipe', 'pipe'] })

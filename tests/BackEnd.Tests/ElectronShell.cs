@@ -21,7 +21,7 @@ namespace BackEnd.Tests
         public HttpClient Client { get; }
         public string Home { get; } = Path.Combine(Path.GetTempPath(), "shell-tests-" + Guid.NewGuid().ToString("N"));
 
-        public ElectronShell(string savePath = "", string openPath = "", int messageBoxResponse = 0)
+        public ElectronShell(string savePath = "", string openPath = "", int messageBoxResponse = 0, string install = null)
         {
             foreach (string folder in new[] { "Documents", ".config", ".local/share" })
             {
@@ -39,6 +39,11 @@ namespace BackEnd.Tests
                 RedirectStandardError = true,
                 UseShellExecute = false,
             };
+            if (install != null)
+            {
+                start.ArgumentList.Add("--install");
+                start.ArgumentList.Add(install);
+            }
             start.Environment["HOME"] = Home;
             _shell = Process.Start(start);
             _shell.OutputDataReceived += (s, e) =>

@@ -84,6 +84,18 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void Update_app_now_starts_the_updater_beside_the_installed_app_and_exits()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "shell-install-" + Guid.NewGuid().ToString("N"));
+            using var shell = new ElectronShell(install: folder);
+            shell.Ipc("update-app-now", "");
+            shell.WaitFor(e => Is(e, "app-exit"), 30);
+            string[] started = File.ReadAllLines(Path.Combine(folder, "updater.log"));
+            string bin = Path.Combine(folder, "app", "resources", "bin");
+            Assert.Equal(new[] { Path.Combine(bin, "..", "..", "..", "updater.exe"), "/checknow", "-minuseractions", "-restartapp", Path.Combine(bin, "..", "..", "Main.exe") }, started);
+        }
+
+        [Fact]
         public async Task LaunchFileExplorer_and_OpenFirmwarePath_show_the_folder_through_the_shell()
         {
             using var shell = new ElectronShell();
@@ -134,6 +146,16 @@ namespace BackEnd.Tests
 
             shell.Ipc("dalvafen-auth-logout-defaultbrowser", "");
             Assert.Equal("UserLocal_NotFound", (string)shell.WaitForReply("dalvafen-auth-logout-defaultbrowser-reply")["data"]);
+
+            // With a signed-in user kept locally, the sign-in service ends the session (U005).
+            await using var cloud = CloudTests.StartCloud();
+            await using var services = OnlineServiceHost.Start(Path.Combine(AppContext.BaseDirectory, "OnlineServices.seed.json"));
+            var (access, expires, refresh) = services.SignIn("user@example.com");
+            var user = new { Email = "user@example.com", Name = "User", Access_Token = access, Access_Token_Expires = expires, Refresh_Token = refresh };
+            (await shell.Client.PostAsync("api/UserManagement/RegisterUser", Json(user))).EnsureSuccessStatusCode();
+            shell.Ipc("dalvafen-auth-logout-defaultbrowser", "");
+            shell.WaitFor(e => Is(e, "ipc-reply") && (string)e["data"] == "USER_LOGOUT_SUCCESS");
+            Assert.Empty(services.Sessions);
         }
     }
 }
