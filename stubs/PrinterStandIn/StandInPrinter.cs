@@ -298,7 +298,7 @@ namespace PrinterStandIn
             switch (name)
             {
                 case "PG":
-                    return Frame(StatusFields());
+                    return Frame(_options.Model.Contains("EP18") ? NexusStatus() : StatusFields());
                 case "PB":
                     return Frame(Dump(rest));
                 case "PA":
@@ -329,6 +329,10 @@ namespace PrinterStandIn
 
         private string StatusFields() =>
             $"PG,PS{(Queued > 0 ? 2 : Online ? 0 : 4)},RS0,RE1,PE1,EN00,BT2,CS{(AuthenticationEnabled ? 1 : 0)},LG{LoggedInRole},Q{Queued:D6}";
+
+        /// <summary>The status rows a Nexus-type printer answers: 16 ready, 17 offline.</summary>
+        private string NexusStatus() =>
+            $"\r\nPD0: \r\nSTATUS:{(Online ? 16 : 17)}\r\nWARNING:No Warnings\r\n";
 
         private bool Locked => AuthenticationEnabled && LoggedInRole == 0;
 

@@ -132,19 +132,36 @@ namespace BackEnd.Tests
         [Fact]
         public async Task GetPrinterStatusFromCommand_reads_key_value_pairs_that_start_with_PS()
         {
-            string pairs = "[{\"key\":\"PS\",\"value\":\"4\"},{\"key\":\"RS\",\"value\":\"2\"}]";
-            JToken status = await _host.PostJson("api/PrinterStatus/GetPrinterStatusFromCommand", new { value = pairs });
+            // The printer's status fields as key and value pairs, as the front end passes them on.
+            await _host.PostJson("api/PrinterStatus/x", JObject.FromObject(Model()).Merge2("status", "M0036"));
+            string reply = Decode(await SendCommand("printer.query", "\u0012PG")).Trim('\u0002', '\u0003');
+            var pairs = reply.Split(',').Skip(1).Select(f => new { key = new string(f.TakeWhile(char.IsLetter).ToArray()), value = new string(f.SkipWhile(char.IsLetter).ToArray()) });
+            JToken status = await _host.PostJson("api/PrinterStatus/GetPrinterStatusFromCommand", new { value = Newtonsoft.Json.JsonConvert.SerializeObject(pairs) });
             Assert.Equal("M0037", (string)status["printerStatus"]);
-            Assert.Equal("M0983", (string)status["bufferStatus"]);
+            Assert.Equal("M0981", (string)status["bufferStatus"]);
+
+            JToken other = await _host.PostJson("api/PrinterStatus/GetPrinterStatusFromCommand", new { value = "[{\"key\":\"RS\",\"value\":\"0\"}]" });
+            Assert.Equal("M0035", (string)other["printerStatus"]);
         }
 
         [Fact]
-        public async Task GetPrinterStatusNexus_reads_status_rows_across_frames()
+        public async Task GetPrinterStatusNexus_reads_the_status_rows_of_a_Nexus_printer()
         {
-            string reply = "\u0002\r\nSTATUS:16\r\nWARNING:05,08\r\n\u0003\u0002\r\nERROR:99\r\n\u0003";
-            JToken status = await _host.PostJson("api/PrinterStatus/GetPrinterStatusNexus", new { value = reply });
-            Assert.Equal("M0036", (string)status["printerStatus"]);
-            Assert.Equal(new[] { "M3892", "M3895" }, status["warningStatusList"].Select(w => (string)w));
+            using var nexus = new StandInPrinter(new StandInPrinter.Options { Port = 0, Model = "EP18-CXP" });
+            nexus.Start();
+            var model = new { model = "EP18-CXP", series = "EP18-CXP Series", deviceinterface = "TCPIP", ipaddress = "127.0.0.1", portno = nexus.Port.ToString(), status = "M0036" };
+            var query = new { DataMethod = new { Method = "printer.query", Parameters = new { Data = "\u0012PG" }, Interface = "TCPIP", TCPIPaddress = "127.0.0.1", TCPIPPort = nexus.Port.ToString() }, Timeout = 2000 };
+
+            JToken ready = await _host.PostJson("api/PrinterStatus/GetPrinterStatusNexus", new { value = Decode((string)(await _host.PostJson("api/Common/SendCommand", query))["resultstr"]) });
+            Assert.Equal("M0036", (string)ready["printerStatus"]);
+            Assert.Empty(ready["warningStatusList"]);
+
+            await _host.PostJson("api/PrinterStatus/x", model);
+            JToken offline = await _host.PostJson("api/PrinterStatus/GetPrinterStatusNexus", new { value = Decode((string)(await _host.PostJson("api/Common/SendCommand", query))["resultstr"]) });
+            Assert.Equal("M0037", (string)offline["printerStatus"]);
+
+            JToken warnings = await _host.PostJson("api/PrinterStatus/GetPrinterStatusNexus", new { value = "\u0002\r\nSTATUS:16\r\nWARNING:05,08\r\n\u0003" });
+            Assert.Equal(new[] { "M3892", "M3895" }, warnings["warningStatusList"].Select(w => (string)w));
         }
 
         [Fact]
