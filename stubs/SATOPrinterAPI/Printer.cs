@@ -71,20 +71,7 @@ namespace SATOPrinterAPI
             _reader = null;
         }
 
-        public void Send(byte[] data, int encoding, bool encrypt)
-        {
-            if (_stream != null)
-            {
-                Write(_stream, data, null);
-                return;
-            }
-            TcpClient client;
-            using Stream stream = Open(_sendTimeout, encrypt, out client);
-            using (client)
-            {
-                Write(stream, data, null);
-            }
-        }
+        public void Send(byte[] data, int encoding, bool encrypt) => Send(data, encrypt, null);
 
         /// <summary>Writes the command and returns one whole reply, or no bytes when none came in time.</summary>
         public byte[] Query(byte[] data, int encoding, bool encrypt) => Query(data, encrypt, null);
