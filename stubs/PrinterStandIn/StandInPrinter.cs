@@ -36,7 +36,7 @@ namespace PrinterStandIn
 
         /// <summary>Settings by group (a two-letter identifier), each a list of KEY:VALUE rows in order.</summary>
         public Dictionary<string, List<KeyValuePair<string, string>>> Settings { get; } = new Dictionary<string, List<KeyValuePair<string, string>>>();
-        /// <summary>Stored files by type ("SB" fonts and logos, "CA" display files, "im" preview images) and name.</summary>
+        /// <summary>Stored files by "application/type" folder ("SB/1" TrueType fonts, "SB/0" bitmap fonts and logos, "CA/8" display files, "im/f" preview images) and name.</summary>
         public Dictionary<string, Dictionary<string, byte[]>> Files { get; } = new Dictionary<string, Dictionary<string, byte[]>>();
         /// <summary>Every ESC A..ESC Z job, and every package, in the order they came.</summary>
         public List<string> Jobs { get; } = new List<string>();
