@@ -127,8 +127,8 @@ namespace PrinterStandIn
             return commands;
         }
 
-        /// <summary>A command inside a job that changes the printer's state; answers a reply other than ACK, or null.</summary>
-        private string HandleJobCommand(string command)
+        /// <summary>A command inside a job that changes the printer's state.</summary>
+        private void HandleJobCommand(string command)
         {
             if (command.StartsWith("CC") && command.Length >= 3)
             {
@@ -159,7 +159,6 @@ namespace PrinterStandIn
             {
                 _previewFileName = command.Substring(2);
             }
-            return null;
         }
 
         /// <summary>After a label job: its preview, kept as an im file or sent back while preview output is on.</summary>
