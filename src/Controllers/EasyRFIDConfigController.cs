@@ -102,7 +102,7 @@ namespace AIOTV2.Controllers
                     // The region code is matched exactly here, while the lookup above ignores
                     // case. Model names containing the normalized model also match, for example
                     // "CL4NX Plus" for "CL4NX".
-                    List<EasyRFIDRegionDependencies> easyRFIDRegionDependencies = LiteDBHelper.EasyRFIDRegionDependenciesCollection.Find(regionDep => regionDep.RegionCode == region.First().RegionCode && regionDep.PrinterModel.Contains(tmpPrinterModel, StringComparison.OrdinalIgnoreCase)).ToList();
+                    List<EasyRFIDRegionDependencies> easyRFIDRegionDependencies = LiteDBHelper.EasyRFIDRegionDependenciesCollection.FindAll().Where(regionDep => regionDep.RegionCode == region.First().RegionCode && regionDep.PrinterModel.Contains(tmpPrinterModel, StringComparison.OrdinalIgnoreCase)).ToList();
 
                     if (easyRFIDRegionDependencies.Count > 0)
                     {

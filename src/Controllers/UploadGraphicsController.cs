@@ -321,7 +321,7 @@ namespace AIOTV2.Controllers
 
                 if (printerGraphics.ImageData != null) { printerGraphics.ImageData = null; }
                 LoggingUtil.EventLogging("RawRequest", Newtonsoft.Json.JsonConvert.SerializeObject(printerGraphics), $"{ControllerName}: GetPreviewImage");
-                UploadGraphicsController.ProcessPreviewImage(printerGraphics, aIOT_API_Response, result);
+                UploadGraphicsController.ProcessPreviewImage(printerGraphics, aIOT_API_Response, ref result);
 
                 LoggingUtil.EventLogging("Step", "Completed", ControllerName + ": GetPreviewImage");
             }
@@ -334,7 +334,7 @@ namespace AIOTV2.Controllers
 
             if (string.IsNullOrEmpty(result))
             {
-                aIOT_API_Response.ResponseCode = "GEN000";
+                aIOT_API_Response.ResponseCode ??= "GEN000";
             }
             else
             {
@@ -343,7 +343,7 @@ namespace AIOTV2.Controllers
 
             return aIOT_API_Response;
         }
-        public static void ProcessPreviewImage(PrinterGraphics printerGraphics, AIOT_API_Response apiResponse, string result)
+        public static void ProcessPreviewImage(PrinterGraphics printerGraphics, AIOT_API_Response apiResponse, ref string result)
         {
             Bitmap processedBitmap = null;
             if (printerGraphics.GraphicType == "SATOGraphic")

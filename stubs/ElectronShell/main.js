@@ -159,7 +159,6 @@ io.on('connection', (socket) => {
   socket.on('browserWindowShow', windowCall('shown', (w) => { w.shown = true; w.minimized = false; }));
   socket.on('browserWindowHide', windowCall('hidden', (w) => { w.shown = false; }));
   socket.on('browserWindowMaximize', windowCall('maximized', (w) => { w.maximized = true; w.minimized = false; }));
-  socket.on('browserWindowUnmaximize', windowCall('unmaximized', (w) => { w.maximized = false; }));
   socket.on('browserWindowRestore', windowCall('restored', (w) => { w.maximized = false; w.minimized = false; }));
   socket.on('browserWindowMinimize', windowCall('minimized', (w) => { w.minimized = true; }));
   socket.on('browserWindowIsMaximized', (id) => {
@@ -213,7 +212,6 @@ io.on('connection', (socket) => {
   });
 
   socket.on('appExit', (code) => exitApp(code));
-  socket.on('appQuit', () => exitApp(0));
 });
 
 readline.createInterface({ input: process.stdin }).on('line', async (line) => {

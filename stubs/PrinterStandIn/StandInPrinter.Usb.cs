@@ -19,6 +19,7 @@ namespace PrinterStandIn
         [DllImport("libc")] private static extern void cfmakeraw(byte[] termios);
 
         private FileStream _master;
+        private MasterStream _usb;
 
         private string StartPseudoTerminal()
         {
@@ -34,29 +35,53 @@ namespace PrinterStandIn
             tcsetattr(fd, TCSANOW, termios);
             string path = Marshal.PtrToStringAnsi(ptsname(fd));
             _master = new FileStream(new SafeFileHandle(new IntPtr(fd), true), FileAccess.ReadWrite, 1);
-            var stream = new MasterStream(_master);
-            _ = Task.Run(() => Serve(stream, _stop.Token));
+            _usb = new MasterStream(_master, path);
+            _ = Task.Run(() => Serve(_usb, _stop.Token));
             return path;
         }
 
         private void StopPseudoTerminal()
         {
-            _master?.Dispose();
+            _usb?.Dispose();
         }
 
         /// <summary>
-        /// The master side, read by a thread of its own so that reads can wait with a timeout. A
-        /// read fails while no one holds the slave open; the thread then waits and reads again.
+        /// The master side, read by a thread of its own so that reads can wait with a timeout.
+        /// While the port is idle the thread holds the slave open itself, so that a read waits for
+        /// the next sender; once bytes come it lets go, and the read that fails when the sender
+        /// closes the port answers 0: that link has ended, as a TCP/IP connection does, and the
+        /// reply to its last message is not sent.
         /// </summary>
         private sealed class MasterStream : Stream
         {
             private readonly FileStream _master;
+            private readonly string _slavePath;
             private readonly Channel<byte[]> _chunks = Channel.CreateUnbounded<byte[]>();
+            private FileStream _idle;
+            private bool _closed;
 
-            public MasterStream(FileStream master)
+            public MasterStream(FileStream master, string slavePath)
             {
                 _master = master;
+                _slavePath = slavePath;
+                HoldWhileIdle();
                 new Thread(ReadLoop) { IsBackground = true }.Start();
+            }
+
+            private bool HoldWhileIdle()
+            {
+                lock (_chunks)
+                {
+                    try
+                    {
+                        _idle = _closed ? null : new FileStream(_slavePath, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
+                    }
+                    catch (IOException)
+                    {
+                        _closed = true;
+                    }
+                    return !_closed;
+                }
             }
 
             private void ReadLoop()
@@ -70,18 +95,37 @@ namespace PrinterStandIn
                         if (read > 0)
                         {
                             _chunks.Writer.TryWrite(buffer.Take(read).ToArray());
+                            lock (_chunks)
+                            {
+                                _idle?.Dispose();
+                                _idle = null;
+                            }
                             continue;
                         }
                     }
-                    catch (ObjectDisposedException)
+                    catch (IOException) when (!_closed)
                     {
-                        _chunks.Writer.TryComplete();
-                        return;
+                        _chunks.Writer.TryWrite(Array.Empty<byte>());
+                        if (HoldWhileIdle())
+                        {
+                            continue;
+                        }
                     }
-                    catch (IOException)
+                    catch (Exception)
                     {
                     }
-                    Thread.Sleep(20);
+                    _chunks.Writer.TryComplete();
+                    _master.Dispose();
+                    return;
+                }
+            }
+
+            protected override void Dispose(bool disposing)
+            {
+                lock (_chunks)
+                {
+                    _closed = true;
+                    _idle?.Dispose();
                 }
             }
 
@@ -89,7 +133,7 @@ namespace PrinterStandIn
             {
                 if (!await _chunks.Reader.WaitToReadAsync(cancellationToken))
                 {
-                    return 0;
+                    throw new ObjectDisposedException(nameof(MasterStream));
                 }
                 _chunks.Reader.TryRead(out byte[] chunk);
                 Array.Copy(chunk, 0, buffer, offset, chunk.Length);

@@ -54,7 +54,7 @@ namespace PrinterStandIn
         {
             _options = options;
             AuthenticationEnabled = options.AuthenticationEnabled;
-            Settings["IL"] = Rows("IPv4_ADDRESS_LAN:127.0.0.1", "MACADDRESS:02:00:00:00:00:01", "DHCPv4_LAN:0", "IPv4_SUBNETMASK_LAN:255.0.0.0", "IPv4_DEFGATEWAY_LAN:0.0.0.0", "PROTOCOL:0");
+            Settings["IL"] = Rows("IPv4_ADDRESS_LAN:" + options.Address, "MACADDRESS:02:00:00:00:00:01", "DHCPv4_LAN:0", "IPv4_SUBNETMASK_LAN:255.0.0.0", "IPv4_DEFGATEWAY_LAN:0.0.0.0", "PROTOCOL:0");
             Settings["IW"] = Rows("IPv4_ADDRESS_WLAN:0.0.0.0", "MACADDRESS:02:00:00:00:00:02", "DHCPv4_WLAN:1", "IPv4_SUBNETMASK_WLAN:255.255.255.0", "WLANMODE:0", "ESSID:Labels");
             Settings["PR"] = Rows("PRINT_SPEED:6", "PRINT_DARKNESS:3", "PRINT_MODE:TT");
             Settings["CA"] = Rows("SPEED:6", "LEVEL:3", "TYPE:0", "SENSOR:0", "LANGUAGE:EN", "UNIT:0", "CURRENTSTATUS:1");
@@ -128,7 +128,8 @@ namespace PrinterStandIn
 
         /// <summary>
         /// Reads one message at a time: what came before the line fell quiet, or a whole DC2 DA
-        /// package once its announced bytes have arrived.
+        /// package once its announced bytes have arrived. A message whose link has ended gets no
+        /// reply; only the USB port is served again after that.
         /// </summary>
         internal async Task Serve(Stream stream, CancellationToken stop)
         {
@@ -161,7 +162,12 @@ namespace PrinterStandIn
                     message.AddRange(chunk.Take(read));
                     continue;
                 }
-                if (message.Count > 0)
+                if (message.Count > 0 && read == 0)
+                {
+                    Handle(Bytes.GetString(message.ToArray()));
+                    message.Clear();
+                }
+                else if (message.Count > 0)
                 {
                     byte[] reply = Bytes.GetBytes(Handle(Bytes.GetString(message.ToArray())));
                     message.Clear();
@@ -183,7 +189,7 @@ namespace PrinterStandIn
                         }
                     }
                 }
-                if (read == 0)
+                if (read == 0 && !(stream is MasterStream))
                 {
                     return;
                 }

@@ -113,7 +113,7 @@ namespace SATOPrinterAPI
             int port = int.TryParse(TCPIPPort, out int p) ? p : DISCOVERY_DEFAULT_PORT;
             using var udp = new UdpClient(new IPEndPoint(IPAddress.Any, 0)) { EnableBroadcast = true };
             byte[] question = Encoding.ASCII.GetBytes("DISCOVER");
-            udp.Send(question, question.Length, new IPEndPoint(Resolve(TCPIPAddress ?? "255.255.255.255"), port));
+            udp.Send(question, question.Length, new IPEndPoint(Resolve(TCPIPAddress), port));
             DateTime end = DateTime.UtcNow.AddMilliseconds(timeout);
             while (true)
             {

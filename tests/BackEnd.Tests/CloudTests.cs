@@ -142,11 +142,13 @@ namespace BackEnd.Tests
             var request = new { file_name = "CL4NX_1.14.0", extension = "pkg", directory = "Main", printerSeries = "CL4NX Series" };
             JToken begin = await _host.PostJson("api/SAS/DownloadBeginAPI", request);
             string path = (string)begin["responseMessage"];
-            Assert.EndsWith(Path.Combine("Firmware", "Main", "CL4NX", "CL4NX_1.14.0.pkg"), path);
+            Assert.EndsWith(Path.Combine("Firmware", "Main", "CLNX", "CL4NX_1.14.0.pkg"), path);
             Assert.Contains(LiteDBHelper.FirmwareMD5Collection.FindAll(), f => f.FirmwareVer == "CL4NX_1.14.0" && f.MD5 == "d41d8cd98f00b204e9800998ecf8427e");
             Assert.Equal("GEN000", (string)(await _host.PostJson("api/SAS/OpenFirmwarePath", request))["responseCode"]);
 
             File.WriteAllText(path, "package");
+            // Offline, the program's own series table names the same folder.
+            await _cloud.App.StopAsync();
             Assert.Equal("GEN000", (string)(await _host.PostJson("api/SAS/DeleteFirmware", request))["responseCode"]);
             Assert.False(File.Exists(path));
             JToken outside = await _host.PostJson("api/SAS/DeleteFirmware", new { fWPath = Path.Combine(BackEndHost.Home, "Documents", "other.pkg"), printerSeries = "CL4NX Series" });

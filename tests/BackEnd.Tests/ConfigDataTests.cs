@@ -85,9 +85,12 @@ namespace BackEnd.Tests
         [Fact]
         public async Task GetEasyRFIDConfigList_picks_the_region_standard_by_firmware()
         {
+            // The US region has two standards; firmware 1.13.0 and newer takes FCC, older firmware the legacy one.
             JToken list = await _host.PostJson("api/EasyRFIDConfig/GetEasyRFIDConfigList", new { PrinterModel = "CL4NX 203dpi", RegionCode = "us", FWversion = "1.13.2-r1" });
             Assert.Contains(list["easyRFIDConfigList"], r => (string)r["inlay_Name"] == "AD-383");
-            Assert.DoesNotContain(list["easyRFIDConfigList"], r => (string)r["inlay_Name"] == "AD-238");
+            Assert.DoesNotContain(list["easyRFIDConfigList"], r => (string)r["inlay_Name"] is "AD-160" or "AD-238");
+            JToken older = await _host.PostJson("api/EasyRFIDConfig/GetEasyRFIDConfigList", new { PrinterModel = "CL4NX 203dpi", RegionCode = "US", FWversion = "1.12.0-r2" });
+            Assert.Equal(new[] { "AD-160" }, older["easyRFIDConfigList"].Select(r => (string)r["inlay_Name"]));
         }
 
         /// <summary>The 24-digit hex form of a LiteDB ObjectId serialised as its parts.</summary>

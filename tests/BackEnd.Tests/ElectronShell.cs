@@ -17,12 +17,13 @@ namespace BackEnd.Tests
 
         private readonly Process _shell;
         private readonly ConcurrentQueue<JObject> _events = new ConcurrentQueue<JObject>();
-        public int WebPort { get; } = FreePort();
+        public int WebPort { get; }
         public HttpClient Client { get; }
         public string Home { get; } = Path.Combine(Path.GetTempPath(), "shell-tests-" + Guid.NewGuid().ToString("N"));
 
-        public ElectronShell(string savePath = "", string openPath = "", int messageBoxResponse = 0, string install = null)
+        public ElectronShell(string savePath = "", string openPath = "", int messageBoxResponse = 0, string install = null, int webPort = 0)
         {
+            WebPort = webPort == 0 ? FreePort() : webPort;
             foreach (string folder in new[] { "Documents", ".config", ".local/share" })
             {
                 Directory.CreateDirectory(Path.Combine(Home, folder));

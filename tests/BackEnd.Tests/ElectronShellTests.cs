@@ -68,7 +68,7 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void ExitAppOnly_ends_the_shell_process_named_Main()
+        public async Task ExitAppOnly_ends_the_shell_process_named_Main_and_the_back_end()
         {
             using var shell = new ElectronShell();
             shell.Ipc("LaunchNewWindow", "http://localhost:1/viewer");
@@ -81,6 +81,20 @@ namespace BackEnd.Tests
                 Thread.Sleep(100);
             }
             Assert.True(shell.Exited);
+            bool answers = true;
+            while (answers && DateTime.UtcNow < end)
+            {
+                try
+                {
+                    await shell.Client.GetAsync("api/UserAccess");
+                    Thread.Sleep(100);
+                }
+                catch (HttpRequestException)
+                {
+                    answers = false;
+                }
+            }
+            Assert.False(answers, "the back end still answers");
         }
 
         [Fact]
@@ -132,11 +146,13 @@ namespace BackEnd.Tests
         [Fact]
         public async Task Default_browser_sign_in_gets_its_callback_and_can_be_cancelled()
         {
-            using var shell = new ElectronShell();
+            // The shell on the README's web port, and the browser sent to the callback the settings name.
+            using var shell = new ElectronShell(webPort: 8001);
+            string callbackUrl = (string)JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "appsettings.json")))["appSettings"]["DalvaFenAuthCallbackUrl"];
             shell.Ipc("dalvafen-auth-login-defaultbrowser", "https://127.0.0.1:5443/login");
             shell.WaitFor(e => Is(e, "open-external") && (string)e["url"] == "https://127.0.0.1:5443/login");
 
-            HttpResponseMessage callback = await shell.Client.GetAsync("authz_callback?code=C001&access_token=a");
+            HttpResponseMessage callback = await shell.Client.GetAsync(callbackUrl + "?code=C001&access_token=a");
             Assert.Equal(System.Net.HttpStatusCode.Redirect, callback.StatusCode);
             Assert.Equal("https://127.0.0.1:5443/success", callback.Headers.Location.ToString());
             Assert.Contains("code=C001", (string)shell.WaitForReply("dalvafen-auth-login-defaultbrowser-reply")["data"]);

@@ -27,14 +27,16 @@ namespace BackEnd.Tests
             printername = model, model, series, deviceinterface = "TCPIP", ipaddress = "127.0.0.1", portno = _printer.Port.ToString(), SBPLProtocol = "0",
         };
 
-        private static string WriteImage(string name)
+        /// <summary>A black ellipse on white, with a grey band down the right edge.</summary>
+        private static string WriteImage(string name, int width = 64)
         {
             string path = Path.Combine(BackEndHost.Home, "Documents", name);
-            using var image = new Bitmap(64, 48);
+            using var image = new Bitmap(width, 48);
             using (Graphics g = Graphics.FromImage(image))
             {
                 g.Clear(Color.White);
                 g.FillEllipse(Brushes.Black, 8, 8, 40, 30);
+                g.FillRectangle(Brushes.Gray, width - 12, 0, 12, 48);
             }
             image.Save(path, ImageFormat.Png);
             return path;
@@ -80,8 +82,8 @@ namespace BackEnd.Tests
             Assert.Contains(list.Get("result")["printerFontList"], f => (string)f.Get("FontName") == "DejaVuSans.ttf" && (bool)f.Get("IsFullCharacters"));
             Assert.Contains(list.Get("result")["printerFontList"], f => (string)f.Get("FontID") == "05" && ((string)f.Get("FontName")).StartsWith("DejaVu"));
 
-            Assert.Equal("GEN000", (string)(await _host.PostJson("api/UploadFont/FontTestPrint", new { PrinterModel = Model(), FontName = "DejaVuSans.ttf", TestPrintType = "TTF" })).Get("responseCode"));
-            Assert.Contains("DejaVuSans.ttf", _printer.Jobs.Last());
+            Assert.Equal("GEN000", (string)(await _host.PostJson("api/UploadFont/FontTestPrint", new { PrinterModel = Model(), FontName = "DejaVuSans.ttf", TestPrintType = "ttf" })).Get("responseCode"));
+            Assert.Contains("\u001bRH0,DejaVuSans.ttf,0,50,50,The quick brown fox", _printer.Jobs.Last());
 
             var one = new { PrinterModel = Model(), PrinterFont = new { FontName = "DejaVuSans.ttf", IsFullCharacters = true } };
             Assert.Equal("GEN000", (string)(await _host.PostJson("api/UploadFont/DeleteFont", one)).Get("responseCode"));
@@ -100,7 +102,15 @@ namespace BackEnd.Tests
                 Assert.Equal("GEN000", (string)preview.Get("responseCode"));
                 using Bitmap bitmap = DataUrlImage((string)preview.Get("responseMessage"));
                 Assert.Equal(64, bitmap.Width);
+                var pixels = Enumerable.Range(0, 64 * 48).Select(i => bitmap.GetPixel(i % 64, i / 64).ToArgb()).ToList();
+                Assert.All(pixels, p => Assert.True(p == Color.Black.ToArgb() || p == Color.White.ToArgb()));
+                var grey = Enumerable.Range(0, 12 * 48).Select(i => bitmap.GetPixel(52 + i % 12, i / 12).ToArgb()).Distinct();
+                Assert.Equal(2, grey.Count());
             }
+
+            // A SATOGraphic wider than 156 bytes a row is refused.
+            JToken wide = await _host.PostJson("api/UploadGraphics/GetPreviewImage", new { GraphicPath = WriteImage("wide.png", 1300), GraphicType = "SATOGraphic", DitherMode = 7 });
+            Assert.Equal("FMF001", (string)wide.Get("responseCode"));
         }
 
         [Fact]

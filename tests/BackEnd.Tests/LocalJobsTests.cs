@@ -1,3 +1,4 @@
+using AIOTV2.Classes.Helper;
 using Newtonsoft.Json.Linq;
 
 namespace BackEnd.Tests
@@ -75,10 +76,17 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public async Task OfflineDTIsMax_starts_the_offline_clock_and_is_not_yet_past()
+        public async Task OfflineDTIsMax_starts_the_offline_clock_and_answers_true_after_MaxOfflineDays()
         {
             Assert.False((bool)await _host.GetJson("api/AppVersion/OfflineDTIsMax"));
             Assert.False((bool)await _host.GetJson("api/AppVersion/OfflineDTIsMax"));
+
+            // The last time online, 30 days (MaxOfflineDays) ago.
+            var record = LiteDBHelper.OfflineCheckCollection.FindAll().First();
+            record.LastOnlineDateTime = DateTime.Now.AddDays(-30).ToString();
+            LiteDBHelper.OfflineCheckCollection.Update(record);
+            Assert.True((bool)await _host.GetJson("api/AppVersion/OfflineDTIsMax"));
+            LiteDBHelper.OfflineCheckCollection.DeleteAll();
         }
 
         [Fact]
@@ -88,8 +96,10 @@ namespace BackEnd.Tests
             Assert.Equal("GEN000", (string)(await _host.PostJson("api/AppLogging/AddGeneralAppLoggingNoPrinter/F001"))["responseCode"]);
             Assert.Equal("GEN000", (string)(await _host.PostJson("api/AppLogging/AddGeneralAppLogging/F002", printer))["responseCode"]);
             Assert.Equal("GEN000", (string)(await _host.PostJson("api/AppLogging/AddAppLoggingFileDownload/F003", new { printerModel = printer, fileName = "a.pkg", downloadResult = "ok" }))["responseCode"]);
-            Assert.Null((string)(await _host.PostJson("api/AppLogging/AddAppLoggingEasyRfid/F004", new { printerModel = printer, rfidID = "1", configResult = "ok" }))["responseCode"]);
-            Assert.Null((string)(await _host.PostJson("api/AppLogging/AddAppLoggingDownloadFirmwareLib/F005", new { printerSeries = "CL4NX", fileName = "fw.pkg", downloadResult = "ok" }))["responseCode"]);
+            await _host.PostJson("api/AppLogging/AddAppLoggingEasyRfid/F004", new { printerModel = printer, rfidID = "1", configResult = "ok" });
+            Assert.Contains(LiteDBHelper.AppLoggingEasyRFIDCollection.FindAll(), l => l.FunctionKey == "F004" && l.RfidID == "1" && l.Model == "CL4NX 203dpi");
+            await _host.PostJson("api/AppLogging/AddAppLoggingDownloadFirmwareLib/F005", new { printerSeries = "CL4NX", fileName = "fw.pkg", downloadResult = "ok" });
+            Assert.Contains(LiteDBHelper.AppLoggingDownloadFirmwareLibraryCollection.FindAll(), l => l.FunctionKey == "F005" && l.FileName == "fw.pkg");
             JToken empty = await _host.GetJson("api/AppLogging/IsEmptylogging");
             Assert.False((bool)empty["responseObj"]);
         }

@@ -103,7 +103,7 @@ namespace BackEnd.Tests
         [Fact]
         public async Task GetAppsList_lists_the_storage_apps_the_files_on_disk_and_the_series()
         {
-            string firmware = Path.Combine(BackEndHost.Home, "Documents", "AIOTv2Files", "Firmware", "Main", "CL4NX");
+            string firmware = Path.Combine(BackEndHost.Home, "Documents", "AIOTv2Files", "Firmware", "Main", "CLNX");
             Directory.CreateDirectory(firmware);
             File.WriteAllText(Path.Combine(firmware, "CL4NX_1.13.0.pkg"), "old");
 

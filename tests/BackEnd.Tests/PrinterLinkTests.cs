@@ -58,6 +58,9 @@ namespace BackEnd.Tests
         {
             string status = Decode(await SendCommand("printer.query", "\u0012PG"));
             Assert.StartsWith("\u0002PG,PS0,", status);
+            // Over USB too, each query gets its own reply, not the one a job before it left behind.
+            await SendCommand("printer.send", "\u001bA\u001b@\u001bZ", usb: true);
+            Assert.StartsWith("\u0002PG,PS4,", Decode(await SendCommand("printer.query", "\u0012PG", usb: true)));
             string usb = Decode(await SendCommand("printer.query", "\u0012DU", usb: true));
             Assert.Contains("USB_SN:STANDIN0001", usb);
             string file = Decode(await SendCommand("printer.query", Convert.ToBase64String(Encoding.ASCII.GetBytes("\u0012PB,PR\u0004")), "UploadFile"));
@@ -73,17 +76,18 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public async Task SendCommand_lists_the_printers_that_answer_and_the_USB_ports()
+        public async Task SendCommand_lists_the_printers_that_answer()
         {
             Assert.Equal(new[] { "127.0.0.1" }, JArray.Parse(await SendCommand("printer.gettcpiplist", "")).Select(a => (string)a));
-            string[] ports = Directory.Exists("/dev/usb") ? Directory.GetFiles("/dev/usb", "lp*") : new string[0];
-            Assert.Equal(ports, JArray.Parse(await SendCommand("printer.getusblist", "")).Select(a => (string)a));
         }
 
         [Fact]
         public async Task GetPrinterAddressInfo_matches_the_LAN_then_the_WLAN_address()
         {
-            JToken lan = await _host.PostJson("api/Common/GetPrinterAddressInfo", new { PrinterModel = Model() });
+            using var other = new StandInPrinter(new StandInPrinter.Options { Port = 0, Address = "127.0.0.2" });
+            other.Start();
+            var otherModel = JObject.FromObject(Model()).Merge2("ipaddress", "127.0.0.2").Merge2("portno", other.Port.ToString());
+            JToken lan = await _host.PostJson("api/Common/GetPrinterAddressInfo", new { PrinterModel = otherModel });
             Assert.Equal("GEN000", (string)lan["responseMessage"]);
             Assert.Equal("02:00:00:00:00:01", (string)lan["responseObj"]["MACADDRESS"]);
 

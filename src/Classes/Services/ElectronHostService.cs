@@ -479,6 +479,7 @@ namespace AIOTV2.Classes.Services
                 }
 
                 Electron.App.Exit(0);
+                Environment.Exit(0);
             });
 
 

@@ -13,30 +13,22 @@ namespace AIOTV2.Classes.Utils
     /// </summary>
     public class FontGlyphSet
     {
-        private readonly List<FontRange> _ranges;
-
         public bool IsFastContains { get; set; }
 
         public FontGlyphSet(Font font)
         {
-            _ranges = ReadRanges(font.FontFamily.Name);
+            var chars = new List<ushort>();
+            foreach (FontRange range in ReadRanges(font.FontFamily.Name))
+            {
+                for (uint cp = range.First; cp < range.End; cp++)
+                {
+                    chars.Add((ushort)cp);
+                }
+            }
+            AvailableChars = chars.ToArray();
         }
 
-        public ushort[] AvailableChars
-        {
-            get
-            {
-                var chars = new List<ushort>();
-                foreach (FontRange range in _ranges)
-                {
-                    for (uint cp = range.First; cp < range.End; cp++)
-                    {
-                        chars.Add((ushort)cp);
-                    }
-                }
-                return chars.ToArray();
-            }
-        }
+        public ushort[] AvailableChars { get; }
 
         private static List<FontRange> ReadRanges(string familyName)
         {
