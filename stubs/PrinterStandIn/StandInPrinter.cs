@@ -162,17 +162,12 @@ namespace PrinterStandIn
                     message.AddRange(chunk.Take(read));
                     continue;
                 }
-                if (message.Count > 0 && read == 0)
-                {
-                    Handle(Bytes.GetString(message.ToArray()));
-                    message.Clear();
-                }
-                else if (message.Count > 0)
+                if (message.Count > 0)
                 {
                     byte[] reply = Bytes.GetBytes(Handle(Bytes.GetString(message.ToArray())));
                     message.Clear();
-                    // A long reply goes out in chunks, as a printer sends it.
-                    for (int sent = 0; sent < reply.Length; sent += ReplyChunk)
+                    // A long reply goes out in chunks, as a printer sends it; an ended link gets none.
+                    for (int sent = 0; read != 0 && sent < reply.Length; sent += ReplyChunk)
                     {
                         try
                         {
