@@ -7,7 +7,8 @@ using System.Text;
 
 public class AESCryptography
 {
-    protected static string KeyValue = "REPLACE_WITH_32_CHARACTER_KEY___";
+    // Set from the setting appSettings:AESKey when the settings are read.
+    internal static string KeyValue;
 
     public static string Encrypt(string value)
     {

@@ -102,6 +102,9 @@ namespace AIOTV2.Classes
             size = new Size((int)mCr.Width, (int)mCr.Height);
             g.Dispose();
             gm.Dispose();
+            btm.Dispose();
+            sf.Dispose();
+            foreach (Region region in reg) region.Dispose();
 
             return mbtm;
         }
@@ -158,6 +161,9 @@ namespace AIOTV2.Classes
 
             g.Dispose();
             gm.Dispose();
+            btm.Dispose();
+            sf.Dispose();
+            foreach (Region region in reg) region.Dispose();
 
 
             mbtm.Save(pathBitmap);
@@ -211,10 +217,11 @@ namespace AIOTV2.Classes
                     dwncmd.SetCharEffectiveSize(size.Width, size.Height, 0, 0);
                     int n_code = ((int)SelectedUnicodes[j] & 0xff) << 8 | ((SelectedUnicodes[j] >> 8)) & 0xff;
                     FontData[ic] = dwncmd.GetPWFontData(n_code, bmp);
+                    bmp.Dispose();
                     ic++;
             }
 
-
+            font.Dispose();
             return FontData;
         }
 
@@ -224,6 +231,7 @@ namespace AIOTV2.Classes
             font = GetFont(FontName, SizePt, Bold, Italic);
             staticsMBTTFDownload.TEXTMETRIC tm = staticsMBTTFDownload.GetTextMetrics(font);
             CreateFontBitmapPreview(font, tm, previewContent, previewFileName);
+            font.Dispose();
         }
     }
 

@@ -961,6 +961,7 @@ namespace AIOTV2.Controllers
                     ex.ToString(),
                     functionName
                 );
+                throw;
             }
 
 
@@ -1037,6 +1038,7 @@ namespace AIOTV2.Controllers
                         ex.ToString(), 
                         "SATOPrinterAPI_SendCommand"
                         );
+                    throw;
                 }
 
                 stopwatch.Stop();
@@ -1112,8 +1114,10 @@ namespace AIOTV2.Controllers
                     ELogLevelType.Error,
                     ex.ToString(), nameof(TestPrintFromFile)
                     );
+                errorMessage = "Exception Occurred: " + ex.Message;
             }
 
+            apiResponse.ResponseCode = errorMessage == "" ? "GEN000" : "GEN002";
             apiResponse.ResponseMessage = errorMessage;
             return apiResponse;
         }

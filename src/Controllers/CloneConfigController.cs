@@ -41,7 +41,7 @@ namespace AIOTV2.Controllers
                 if (!PrinterUtil.IsPrinterConnected(commonSendCommand.PrinterModel))
                 {
                     aiotResponse.ResponseCode = ResponseCodeConstantClass.SBP002;
-                    ErrorMessage = "No Response from Printer";
+                    aiotResponse.ResponseMessage = ErrorMessage = "No Response from Printer";
                     return aiotResponse;
                 }
 
@@ -100,7 +100,7 @@ namespace AIOTV2.Controllers
                 {
                     _printer.Disconnect();
                     aiotResponse.ResponseCode = ResponseCodeConstantClass.SBP002;
-                    ErrorMessage = "No Response from Printer";
+                    aiotResponse.ResponseMessage = ErrorMessage = "No Response from Printer";
                     return aiotResponse;
                 }
                 
@@ -108,14 +108,14 @@ namespace AIOTV2.Controllers
                 {
                     _printer.Disconnect();
                     aiotResponse.ResponseCode = ResponseCodeConstantClass.SBP003;
-                    ErrorMessage = "SBPL Command Error (NAK)";
+                    aiotResponse.ResponseMessage = ErrorMessage = "SBPL Command Error (NAK)";
                     return aiotResponse;
                 }
                 if (validCommand != ETX)
                 {
                     _printer.Disconnect();
                     aiotResponse.ResponseCode = ResponseCodeConstantClass.SBP004;
-                    ErrorMessage = "Incomplete Response from Printer";
+                    aiotResponse.ResponseMessage = ErrorMessage = "Incomplete Response from Printer";
                     return aiotResponse;
                 }
 

@@ -169,7 +169,7 @@ namespace AIOTV2.Controllers
                     case "printer.test":
                         string SendSBPLTestSwitch = "Error";
                         string SendSBPLTestResult = SendCommandHelper.SendCommandPrinterAPI(sendCommand.DataMethod, SentStr, true, ShouldEncrypt, Timeout);
-                        switch (char.Parse(SendSBPLTestResult))
+                        switch (SendSBPLTestResult.Length == 1 ? SendSBPLTestResult[0] : '\0')
                         {
                             case '\u0006':
                                 SendSBPLTestSwitch = "Success";
@@ -302,7 +302,7 @@ namespace AIOTV2.Controllers
             {
                 LoggingUtil.EventLogging("Step", "Started", "CommonController: GetAccessRightsList");
 
-                string url = appSettings.DBWebAPIURL + "GetAccessRightsList" + "?email=" + user.Email;
+                string url = appSettings.DBWebAPIURL + "GetAccessRightsList" + "?email=" + Uri.EscapeDataString(user.Email);
 
                 HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
                 httpWebRequest.Method = WebRequestMethods.Http.Post;
@@ -466,7 +466,7 @@ namespace AIOTV2.Controllers
             {
                 LoggingUtil.EventLogging("Step", "Started", "CommonController: GetPrinterAddressInfo");
                 string iPAddress = printer.PrinterModel.ipaddress;
-                string? printerModel = printer.PrinterModel.series;
+                string? printerModel = printer.PrinterModel.series ?? "";
 
                 // check if the ip address is valid
                 if (!IPAddress.TryParse(iPAddress, out _))

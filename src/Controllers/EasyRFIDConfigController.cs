@@ -471,10 +471,9 @@ namespace AIOTV2.Controllers
                             List<EasyRFIDConfigData> easyRFIDConfigList = response.easyRFIDConfigList;
                             List<EasyRFIDRegionData> easyRFIDRegionList = response.easyRFIDRegionList;
 
-                            // Both tables are cleared only when the config list is non-empty. If
-                            // the region list is then empty, the region table stays empty. A
-                            // non-empty region list with an empty config list is appended onto the
-                            // existing region rows, which may create duplicates.
+                            // Both tables are cleared when the config list is non-empty. If the
+                            // region list is then empty, the region table stays empty. A non-empty
+                            // region list with an empty config list replaces the region rows alone.
                             if (easyRFIDConfigList.Count > 0)
                             {
                                 // Deletes and inserts are separate operations. A failure midway
@@ -491,6 +490,10 @@ namespace AIOTV2.Controllers
                             }
                             if (easyRFIDRegionList.Count > 0)
                             {
+                                if (easyRFIDConfigList.Count == 0)
+                                {
+                                    LiteDBHelper.EasyRFIDRegionDataCollection.DeleteAll();
+                                }
                                 for (int i = 0; i < easyRFIDRegionList.Count; i++)
                                 {
                                     LiteDBHelper.EasyRFIDRegionDataCollection.Insert(easyRFIDRegionList[i]);

@@ -208,9 +208,9 @@ namespace AIOTV2.Controllers
             catch (Exception ex)
             {
                 LoggingUtil.Log("Error", ex.ToString(), "GenerateNFCFile");
-                zipStream.Finish();
-                zipStream.Close();
-                writer.Close();
+                // Either may not have been made yet; Close finishes a zip that is still open.
+                zipStream?.Close();
+                writer?.Close();
                 if (System.IO.File.Exists(TempTXTFile))
                 {
                     System.IO.File.Delete(TempTXTFile);
@@ -343,6 +343,7 @@ namespace AIOTV2.Controllers
                 if (
                     cmdReply_Common.Contains("Exception") == false &&
                     cmdReply_Interface.Contains("Exception") == false &&
+                    cmdReply_InterfaceIW.Contains("Exception") == false &&
                     cmdReply_Application.Contains("Exception") == false &&
                     cmdReply_Common != "" &&
                     ((cmdReply_Interface != "" || cmdReply_InterfaceIW != "") &&
@@ -578,6 +579,7 @@ namespace AIOTV2.Controllers
             catch (Exception ex)
             {
                 LoggingUtil.Log("Error", ex.ToString(), "GetMergedString");
+                throw;
             }
 
         }

@@ -153,6 +153,7 @@ namespace AIOTV2.Controllers
             catch (Exception ex)
             {
                 LoggingUtil.Log("Error", ex.ToString(), "UpdatePrinterConfig");
+                return StatusCode(500);
             }
 
             return NoContent();
@@ -177,6 +178,7 @@ namespace AIOTV2.Controllers
             catch (Exception ex)
             {
                 LoggingUtil.Log("Error", ex.ToString(), "DeletePrinterConfig");
+                return StatusCode(500);
             }
 
             return NoContent();
@@ -940,6 +942,7 @@ namespace AIOTV2.Controllers
             catch (Exception ex)
             {
                 LoggingUtil.Log("Error", ex.ToString(), "DeletePrinterDisplayCustomization");
+                delRes = false;
             }
             if (!delRes)
             {
@@ -1230,7 +1233,7 @@ namespace AIOTV2.Controllers
                 filenameslist.Add(new FileNames("installPaper_roll_dispenser.webm", "CL6NX_installPaper_roll_dispenser.webm", "installPaper_roll_dispenser.webm", 
                     "CL6NX_installPaper_roll_dispenser.webm", "installPaper_Cutter_PartialCutter.webm", "installPaper_roll_dispenser.webm", 
                     "installPaper_roll_linerlessTearoff.webm", 
-                    "S84NX_RH_installRibbon_facein.webm", "S84NX_RH_replacePaper.webm"));
+                    "S84NX_LH_replacePaper.webm", "S84NX_RH_replacePaper.webm"));
                 filenameslist.Add(new FileNames("installPaper_roll_rewinder.webm", "CL6NX_installPaper_roll_rewinder.webm", "installPaper_roll_rewinder.webm", 
                     "CL6NX_installPaper_roll_rewinder.webm", "installPaper_LinerlessTearoff.webm", "installPaper_roll_rewinder.webm", 
                     "installPaper_fanfold_standard.webm", 

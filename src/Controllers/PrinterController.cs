@@ -222,9 +222,8 @@ namespace AIOTV2.Controllers
 					printer.folderKey = dir;
 				}
 				// The duplicate check switches on the client's deviceinterface, while the stored
-				// interface was picked above from whichever port field was filled. If they
-				// disagree, or the value is none of these four, nothing is inserted and the caller
-				// still gets NoContent.
+				// interface was picked above from whichever port field was filled. If the value is
+				// none of these four, nothing is inserted and the caller gets BadRequest.
 				switch (printerModel.deviceinterface)
 				{
 					case "TCPIP":
@@ -267,7 +266,7 @@ namespace AIOTV2.Controllers
 						LiteDBHelper.PrinterCollection.Insert(printer);
 						break;
 					default:
-						break;
+						return BadRequest();
 				}
 
                 LoggingUtil.EventLogging("Step", "Completed", "PrinterController: CreatePrinter");
@@ -275,6 +274,7 @@ namespace AIOTV2.Controllers
 			catch (Exception ex)
 			{
                 LoggingUtil.Log("Error", ex.ToString(), "CreatePrinter");
+				return StatusCode(500);
 			}
 			return NoContent();
 		}
@@ -299,10 +299,11 @@ namespace AIOTV2.Controllers
 				{
 					printer.printername = prntercfg.printername;
 				}
-				if (prntercfg.ipaddress != "" && prntercfg.ipaddress != null)
+				if (prntercfg.ipaddress != "" && prntercfg.ipaddress != null && printer.details.Length > 1)
 				{
 					// details[1] holds the IP address for TCP and the com settings for COM, so the
-					// com settings check further down overwrites it when both are given.
+					// com settings check further down overwrites it when both are given. A USB or
+					// LPT printer has no details[1], and its address is left alone.
 					printer.details[1].value = prntercfg.ipaddress;
 				}
 				if (prntercfg.portno != "" && prntercfg.portno != null)
@@ -327,6 +328,7 @@ namespace AIOTV2.Controllers
 			catch (Exception ex)
 			{
 				LoggingUtil.Log("Error", ex.ToString(), "UpdatePrinter");
+				return StatusCode(500);
 			}
 			return NoContent();
 		}

@@ -52,10 +52,9 @@ namespace AIOTV2.Controllers
         }
 
         /// <summary>
-        /// The route template is a placeholder name, so any single path segment after the
-        /// controller route is bound to folderKey.
+        /// The single path segment after the controller route is bound to folderKey.
         /// </summary>
-        [HttpGetAttribute("{GetPrinterDir}")]
+        [HttpGetAttribute("{folderKey}")]
         public PrinterDirectory GetPrinterDir(string folderKey)
         {
             var printerDirectory = new PrinterDirectory();
@@ -268,21 +267,26 @@ namespace AIOTV2.Controllers
         }
 
         /// <summary>
-        /// Replaces the whole stored tree with the list sent by the client. The delete runs before
-        /// the insert, so an empty list or a failing insert leaves the store empty and returns
-        /// false.
+        /// Replaces the whole stored tree with the list sent by the client. A missing or empty list
+        /// changes nothing, and a failing insert puts the earlier tree back; both return false.
         /// </summary>
         [HttpPost("UpdateNewDirList")]
         public bool UpdateNewDirList([FromBody] PrinterDirList newDirList)
         {
             var printerDir = new PrinterDirectory();
+            List<PrinterDirectory> previousDirList = null;
             try
             {
                 LoggingUtil.EventLogging("Step", "Started", $"{nameof(PrinterDirectoryController)}: UpdateNewDirList");
 
                 PrinterDirList printerDirList = newDirList;
+                if (printerDirList?.DirectoryList == null || printerDirList.DirectoryList.Count == 0)
+                {
+                    return false;
+                }
 
                 //delete all docs that return true with the predicate.
+                previousDirList = LiteDBHelper.PrinterDirectoryCollection.FindAll().ToList();
                 LiteDBHelper.PrinterDirectoryCollection.DeleteAll();
 
                 if (LiteDBHelper.PrinterDirectoryCollection.InsertBulk(printerDirList.DirectoryList) > 0)
@@ -294,6 +298,11 @@ namespace AIOTV2.Controllers
             catch (Exception ex)
             {
                 LoggingUtil.Log("Error", ex.ToString(), nameof(UpdateNewDirList));
+                if (previousDirList != null)
+                {
+                    LiteDBHelper.PrinterDirectoryCollection.DeleteAll();
+                    LiteDBHelper.PrinterDirectoryCollection.InsertBulk(previousDirList);
+                }
             }
             return false;
         }
@@ -389,6 +398,11 @@ namespace AIOTV2.Controllers
                         int pathId = int.Parse(targetFolderKey);
 
                         var printerDirRootKey = GeneratePath(printerDirectoryList, pathId);
+                        if (printerDirRootKey.Count == 0)
+                        {
+                            // Already removed with a folder selected before it.
+                            continue;
+                        }
                         string deleteTriggler = "";
                         var recordDeleted = false;
 
@@ -495,9 +509,8 @@ namespace AIOTV2.Controllers
             return false;
         }
         /// <summary>
-        /// Finds the folder with this key below parent, moves its printers, and removes it from its
-        /// parent's Children. Folders below the removed one are dropped with it, and their printers
-        /// are not moved.
+        /// Finds the folder with this key below parent, moves its printers and those of every
+        /// folder below it, and removes it from its parent's Children.
         /// </summary>
         static bool DeleteChildNodes(int key, PrinterDirectory parent, PrinterDirectory child)
         {
@@ -505,6 +518,10 @@ namespace AIOTV2.Controllers
             if (child.Key.Equals(key))
             {
                 DeleteDirItem(key);
+                foreach (var childNode in child.Children)
+                {
+                    DeleteNodesAndRedirect(child, childNode);
+                }
                 if (parent.Children.Remove(child))
                 {
                     return true;

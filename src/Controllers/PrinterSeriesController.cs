@@ -30,9 +30,9 @@ namespace AIOTV2.Controllers
                 returnListPrinterSeries = LiteDBHelper.PrinterSeriesCollection.Find(PrinterSeries => true, 0, int.MaxValue).ToList();
                 List<AppPreferences> generalSettings = new List<AppPreferences>();
                 List<AppPreferences> appPrefs = LiteDBHelper.AppPreferencesCollection.FindAll().ToList();
-                // The first stored preferences record holds the country. With no record, indexing
-                // throws and the series already loaded are returned without the country filter.
-                string countryCode = appPrefs[0].appPreference.generalSettings.country;
+                // The first stored preferences record holds the country. With no record the
+                // country is null, which counts as not listed.
+                string countryCode = appPrefs.FirstOrDefault()?.appPreference?.generalSettings?.country;
                 List<string> countryCodes = new List<string>()
                 {
                     "US",

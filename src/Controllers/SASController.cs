@@ -224,7 +224,15 @@ namespace AIOTV2.Controllers
 
                 printerModel.series = request.printerSeries;
                 PrinterModelSeries printerModelSeries = GetPrinterPrinterSeries(printerModel);
+                if (!string.IsNullOrEmpty(printerModelSeries.Error))
+                {
+                    throw new Exception(printerModelSeries.Error);
+                }
                 filePath = Path.Combine(defaultFWPath, request.directory, printerModelSeries.PrinterSeries);
+                if (!IsInsideFirmwareFolder(filePath))
+                {
+                    throw new UnauthorizedAccessException("Firmware folder path is outside the firmware folder.");
+                }
                 if (!Directory.Exists(filePath))
                 {
                     Directory.CreateDirectory(filePath);
@@ -335,8 +343,10 @@ namespace AIOTV2.Controllers
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LoggingUtil.Log("Error", ex.ToString(), "GetAppsById");
+                throw;
             }
             return sAS;
         }

@@ -252,6 +252,11 @@ namespace AIOTV2.Controllers
                     return NotFound(new { errorCode = "M3249", errorMessage = "The source file does not exist." });
                 }
 
+                if (!Path.GetExtension(filePathObj.value).Equals(".xml", StringComparison.OrdinalIgnoreCase))
+                {
+                    throw new UnauthorizedAccessException("A config file is only copied to an XML file.");
+                }
+
                 System.IO.File.Copy(FilePathConstant.SAVEAPPLY_TEMP_FILE_PATH, Path.GetFullPath(filePathObj.value), true);
 
                 LoggingUtil.EventLogging("Step", "Completed", nameof(CopyConfigFile));
@@ -450,6 +455,11 @@ namespace AIOTV2.Controllers
                 if (!fileExists)
                 {
                     throw new FileNotFoundException();
+                }
+
+                if (!Path.GetExtension(CSVFilePath.value).Equals(".csv", StringComparison.OrdinalIgnoreCase))
+                {
+                    throw new UnauthorizedAccessException("Only an apply summary CSV file is deleted.");
                 }
 
                 System.IO.File.Delete(CSVFilePath.value);

@@ -68,10 +68,11 @@ namespace AIOTV2.Controllers
             public ushort uStringLength;
             public ushort uStringOffset;
         }
-        private static TT_OFFSET_TABLE ttResult;
-        private static TT_TABLE_DIRECTORY tbName;
-        private static TT_NAME_TABLE_HEADER ttNTResult;
-        private static TT_NAME_RECORD ttNMResult;
+        // One copy per thread, so requests that parse fonts at the same time keep their own state.
+        [ThreadStatic] private static TT_OFFSET_TABLE ttResult;
+        [ThreadStatic] private static TT_TABLE_DIRECTORY tbName;
+        [ThreadStatic] private static TT_NAME_TABLE_HEADER ttNTResult;
+        [ThreadStatic] private static TT_NAME_RECORD ttNMResult;
 
         readonly List<byte[]> list = new List<byte[]>();
 
@@ -109,7 +110,7 @@ namespace AIOTV2.Controllers
                 LoggingUtil.EventLogging("Step", "Started", nameof(GetFontGlyph));
                 LoggingUtil.EventLogging("RawRequest", JsonConvert.SerializeObject(systemFont), nameof(GetFontGlyph));
 
-                System.Drawing.Font myFont = new System.Drawing.Font(systemFont.FontName, 12);
+                using System.Drawing.Font myFont = new System.Drawing.Font(systemFont.FontName, 12);
 
                 var glyphSet = new Classes.Utils.FontGlyphSet(myFont);
                 glyphSet.IsFastContains = true;
@@ -1277,7 +1278,7 @@ namespace AIOTV2.Controllers
                     int i = 0;
                     foreach (string item in values)
                     {
-                        if (i == 1)
+                        if (i == 1 && item.Length > 38)
                         {
                             string indexnumber = item.Substring(4, 1).Trim().Replace("\0", "0") + item.Substring(5, 1).Trim().Replace("\0", "0");
                             if (item.Length > 38 && indexnumber == "00")

@@ -461,6 +461,7 @@ namespace AIOTV2.Controllers
                                 uploadGraphics.PrinterGraphics.DitherMode
                                 , GraphicsHelper.BitsPerPixel.OneBpp);
                             byte[] bytes = GraphicsHelper.MagickConvertBitmapIntoByteArray(ditheredBmp, "BMP");
+                            ditheredBmp.Dispose();
 
                             UploadGraphicsController.SendGraphicPCXBMP(bytes, memPos, uploadGraphics.PrinterGraphics.GraphicID, uploadGraphics.PrinterModel, "BMP");
 
@@ -471,6 +472,7 @@ namespace AIOTV2.Controllers
                         uploadGraphics.PrinterGraphics.DitherMode
                         , GraphicsHelper.BitsPerPixel.OneBpp);
                     byte[] bytesPcx = GraphicsHelper.MagickConvertBitmapIntoByteArray(ditheredPcx, "PCX");
+                    ditheredPcx.Dispose();
 
                     UploadGraphicsController.SendGraphicPCXBMP(bytesPcx, memPos, uploadGraphics.PrinterGraphics.GraphicID, uploadGraphics.PrinterModel, "PCX");
                 }
@@ -722,6 +724,8 @@ public IActionResult GetPrinterGraphicsList(CommonSendCommand commonSendCommand)
 
             return list.ToArray();
         }
+                // One check at a time, as every check collects its reply in the one static list.
+                [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
                 public static bool checkIsLogo(PrinterModel printerModel, string logoFile)
                 {
                     bool result = false;
@@ -847,7 +851,7 @@ public IActionResult GetPrinterGraphicsList(CommonSendCommand commonSendCommand)
                     if (returnCheckText == "")
                     {
                         string resivedData = "";
-                        dummyArray = list.SelectMany(array => array).ToArray<byte>();
+                        lock (list) dummyArray = list.SelectMany(array => array).ToArray<byte>();
 
                         resivedData = Encoding.ASCII.GetString(dummyArray);
                         if (resivedData != "")
@@ -898,7 +902,7 @@ public IActionResult GetPrinterGraphicsList(CommonSendCommand commonSendCommand)
             {
                 byte[] buffer = e.Data;
 
-                list.Add(buffer);
+                lock (list) list.Add(buffer);
 
             }
             catch (Exception ex)
@@ -1146,7 +1150,8 @@ public IActionResult GetPrinterGraphicsList(CommonSendCommand commonSendCommand)
                 src.Add(0x00);
                 src.Add(0x01);
 
-                for (int i = 0; i < afterFilename.Length; i++)
+                // The name field holds 32 bytes; a longer name is cut to fit.
+                for (int i = 0; i < afterFilename.Length && i < 32; i++)
                 {
                     src.Add((byte)afterFilename[i]);
                 }

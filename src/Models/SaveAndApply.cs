@@ -186,9 +186,8 @@ namespace AIOTV2.Models
             // case-sensitive and ordinal, so stored names must match the trimmed input's casing.
             var ruleBySeries = getAllRule.Find(rule => rule.Series.Contains(series));
 
-            // If no rule lists the series, Find returns null and this dereference throws a
-            // NullReferenceException rather than returning an empty list.
-            return ruleBySeries.SettingGroups;
+            // If no rule lists the series, Find returns null and the list is empty.
+            return ruleBySeries?.SettingGroups ?? new List<SettingGroup>();
 
         }
     }

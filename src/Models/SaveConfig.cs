@@ -11,7 +11,7 @@ namespace AIOTV2.Models
         public List<string> SettingIdentifiers { get; set; }
         /// <summary>
         /// Writes the chosen settings as an XML-like file to the save-and-apply temp path,
-        /// overwriting any earlier file. Values are written as raw text and are not escaped.
+        /// overwriting any earlier file. Setting values are escaped as XML text.
         /// </summary>
         public static void GenerateXML(List<string> identifiers, string commandResponse, PrinterModel printerModel)
         {
@@ -108,7 +108,7 @@ namespace AIOTV2.Models
                                 string remainingValue = string.Join(",", columns.Skip(3));
                                 if (!string.IsNullOrWhiteSpace(remainingValue))
                                 {
-                                    resultBuilder.AppendLine($"\t{remainingValue}");
+                                    resultBuilder.AppendLine($"\t{System.Security.SecurityElement.Escape(remainingValue)}");
                                 }
                             }
                             else
@@ -118,7 +118,7 @@ namespace AIOTV2.Models
                                 string remainingValue = string.Join(",", columns.Skip(2));
                                 if (!string.IsNullOrWhiteSpace(remainingValue))
                                 {
-                                    resultBuilder.AppendLine($"\t{remainingValue}");
+                                    resultBuilder.AppendLine($"\t{System.Security.SecurityElement.Escape(remainingValue)}");
                                 }
                             }
                         }
@@ -127,7 +127,7 @@ namespace AIOTV2.Models
                 else if (!string.IsNullOrEmpty(currentTag))
                 {
                     // Current row is a new row without a new tag name, append it to the currently opened tag
-                    resultBuilder.AppendLine($"\t{row}");
+                    resultBuilder.AppendLine($"\t{System.Security.SecurityElement.Escape(row)}");
                 }
             }
 

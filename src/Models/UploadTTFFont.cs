@@ -130,7 +130,7 @@ namespace AIOTV2.Models
                 new UniSubset { Name = "Enclosed CJK Letters & Months", From = 12800, To = 13055 },
                 new UniSubset { Name = "CJK Compatibility", From = 13056, To = 13311 },
                 new UniSubset { Name = "CJK Unified Ideographs Extension A", From = 13312, To = 19903 },
-                new UniSubset { Name = "CJK Unified Ideographs", From = 19968, To = 40703 },
+                new UniSubset { Name = "CJK Unified Ideographs", From = 19968, To = 40959 },
                 new UniSubset { Name = "Hangul Syllables", From = 44032, To = 55203 },
                 new UniSubset { Name = "Hangul Jamo Extended-B", From = 55216, To = 55295 },
                 new UniSubset { Name = "Private Use Area", From = 57344, To = 63743 },

@@ -41,8 +41,7 @@ namespace AIOTV2.Models
                     throw new ArgumentException("Invalid input: Command data cannot be null");
                 }
 
-                // This client is never disposed, unlike the one in UploadTicketFiles.
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 // Validate form inputs
                 if (string.IsNullOrWhiteSpace(commonSendCommand.param1) ||
                     string.IsNullOrWhiteSpace(commonSendCommand.param2) ||
@@ -147,7 +146,7 @@ namespace AIOTV2.Models
                 // error body is not bounded by it.
                 using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(30));
                 var uri = new UriBuilder($"https://{subdomain}.zendesk.com/api/v2/requests.json").Uri;
-                var response = await client.PostAsync(uri, content, cts.Token);
+                using var response = await client.PostAsync(uri, content, cts.Token);
                 // "GEN000" is the success result; any other returned string is treated as an error
                 // message by callers.
                 var error = "GEN000";
@@ -218,6 +217,8 @@ namespace AIOTV2.Models
                 }
 
                 using var client = new HttpClient();
+                // The five-minute token below bounds the upload, not the client's 100-second default.
+                client.Timeout = System.Threading.Timeout.InfiniteTimeSpan;
                 // Spaces become underscores and quotes are stripped, so "my log's.zip" is uploaded
                 // as "my_logs.zip".
                 var safeFileName = Path.GetFileName(filePath.value)

@@ -57,6 +57,9 @@ namespace BackEnd.Tests
             JToken user = await _host.PostJson("api/UserManagement/GetUserByEmail", new { Email = " UPDATE@example.com " });
             Assert.Equal("Tags Ltd", (string)user["companyName"]);
             Assert.Equal(500, (int)(await _host.Send(HttpMethod.Post, "api/UserManagement/GetUserByEmail", new { Email = "nobody@example.com" })).StatusCode);
+
+            await _host.Send(HttpMethod.Post, "api/UserManagement/RegisterUser", User("first+labels@example.com"));
+            Assert.Equal("Labels Inc", (string)(await _host.PostJson("api/UserManagement/GetUserByEmail", new { Email = "first+labels@example.com" }))["companyName"]);
         }
 
         [Fact]

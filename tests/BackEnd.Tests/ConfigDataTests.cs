@@ -70,6 +70,9 @@ namespace BackEnd.Tests
             Assert.Equal(204, (int)(await _host.Client.DeleteAsync("api/PrinterConfig/" + id)).StatusCode);
             Assert.DoesNotContain(await _host.GetJson("api/PrinterConfig"), c => (string)c["firmware"] == "1.14.1-r1");
             Assert.Equal(404, (int)(await _host.Client.DeleteAsync("api/PrinterConfig/" + id)).StatusCode);
+            // An id that is no ObjectId fails, and says so.
+            Assert.Equal(500, (int)(await _host.Send(HttpMethod.Put, "api/PrinterConfig/first", config)).StatusCode);
+            Assert.Equal(500, (int)(await _host.Client.DeleteAsync("api/PrinterConfig/first")).StatusCode);
         }
 
         [Fact]

@@ -93,6 +93,17 @@ namespace BackEnd.Tests
             Assert.Equal(500, (int)nak.StatusCode);
         }
 
+        [Fact]
+        public async Task Package_uploads_and_a_test_print_report_a_printer_that_cannot_be_reached()
+        {
+            _printer.Dispose();
+            Assert.Equal("GEN002", (string)(await InstallPackage("CL4NX_2.2.0.pkg", "firmware"))["responseCode"]);
+            HttpResponseMessage electron = await _host.Send(HttpMethod.Post, "api/BuildCommand/InstallPackage_Electron", new { PrinterModel = Model(), param1 = WritePackage("CL4NX_2.2.0.pkg", "firmware") });
+            Assert.Equal(500, (int)electron.StatusCode);
+            JToken print = await _host.PostJson("api/BuildCommand/TestPrintFromFile", new { PrinterModel = Model(), byteCommand = Encoding.ASCII.GetBytes("\u001bA\u001bZ") });
+            Assert.Equal("GEN002", (string)print["responseCode"]);
+        }
+
         /// <summary>A task hub client in the group of one task, collecting what the hub sends.</summary>
         private async Task<(HubConnection Hub, ConcurrentQueue<JObject> Progress, ConcurrentQueue<JObject> Failures)> JoinTask(string taskId)
         {

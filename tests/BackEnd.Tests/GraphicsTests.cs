@@ -114,6 +114,26 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public async Task GetPreviewImage_error_diffusion_keeps_the_grey_level_of_the_image()
+        {
+            string path = Path.Combine(BackEndHost.Home, "Documents", "dark-grey.png");
+            using (var image = new Bitmap(64, 48))
+            {
+                using (Graphics g = Graphics.FromImage(image)) g.Clear(Color.FromArgb(64, 64, 64));
+                image.Save(path, ImageFormat.Png);
+            }
+            // Floyd-Steinberg, Burkes, Stucki, Jarvis-Judice-Ninke, Sierra and Stevenson-Arce: the
+            // share of white pixels stays near 64 of 255.
+            foreach (int mode in new[] { 0, 2, 3, 4, 5, 6 })
+            {
+                JToken preview = await _host.PostJson("api/UploadGraphics/GetPreviewImage", new { GraphicPath = path, GraphicType = "BMP", DitherMode = mode });
+                using Bitmap bitmap = DataUrlImage((string)preview.Get("responseMessage"));
+                int white = Enumerable.Range(0, 64 * 48).Count(i => bitmap.GetPixel(i % 64, i / 64).ToArgb() == Color.White.ToArgb());
+                Assert.InRange(white * 255.0 / (64 * 48), 56, 72);
+            }
+        }
+
+        [Fact]
         public async Task Graphics_of_each_type_upload_list_print_and_delete()
         {
             string image = WriteImage("logo.png");

@@ -33,6 +33,10 @@ namespace BackEnd.Tests
             Assert.Equal("PRINT_SPEED:6", (string)group["settingsContent"]);
             (await _host.Client.GetAsync("api/SaveAndApply/ClearConfigFileData")).EnsureSuccessStatusCode();
 
+            // A series that no save-and-apply rule lists keeps none of its groups, and the file is refused.
+            HttpResponseMessage unlisted = await _host.Send(HttpMethod.Post, "api/SaveAndApply/GetConfigFileData", new { value = WriteConfigFile("EP18-CXP") });
+            Assert.Equal("M3250", (string)JToken.Parse(await unlisted.Content.ReadAsStringAsync())["errorCode"]);
+
             HttpResponseMessage broken = await _host.Send(HttpMethod.Post, "api/SaveAndApply/GetConfigFileData", new { value = WriteConfigFile("CL4-SXR").Replace(".xml", ".missing") });
             Assert.Equal(500, (int)broken.StatusCode);
         }

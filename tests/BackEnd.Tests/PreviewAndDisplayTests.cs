@@ -89,6 +89,8 @@ namespace BackEnd.Tests
             HttpResponseMessage deleted = await _host.Send(HttpMethod.Post, "api/PrinterConfig/DeletePrinterDisplayCustomization", new { printerModel = Model("CL4NX Series"), row = 0, isDeleteAll = false });
             Assert.Equal(200, (int)deleted.StatusCode);
             Assert.Empty(_printer.Files["CA/8"]);
+            HttpResponseMessage noList = await _host.Send(HttpMethod.Post, "api/PrinterConfig/DeletePrinterDisplayCustomization", new { printerModel = Model("CL4NX Series"), isDeleteAll = true });
+            Assert.Equal(500, (int)noList.StatusCode);
         }
 
         private static string WriteSplash()

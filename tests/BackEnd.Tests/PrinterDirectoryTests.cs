@@ -32,9 +32,9 @@ namespace BackEnd.Tests
         {
             int top = await CreateDir("Warehouse", "1");
             int sub = await CreateDir("Dock", top.ToString());
-            JToken found = await _host.GetJson($"api/PrinterDirectory/x?folderKey={sub}");
+            JToken found = await _host.GetJson($"api/PrinterDirectory/{sub}");
             Assert.Equal("Dock", (string)found["title"]);
-            JToken parent = await _host.GetJson($"api/PrinterDirectory/x?folderKey={top}");
+            JToken parent = await _host.GetJson($"api/PrinterDirectory/{top}");
             Assert.Contains(parent["children"], c => (int)c["key"] == sub);
         }
 
@@ -45,7 +45,7 @@ namespace BackEnd.Tests
             int sub = await CreateDir("Desk", top.ToString());
             JToken updated = await _host.PostJson("api/PrinterDirectory/UpdatePrinterDir", new { Title = "Counter", FolderColor = "445566", SelectedKeys = new[] { sub.ToString() } });
             Assert.True((bool)updated);
-            JToken found = await _host.GetJson($"api/PrinterDirectory/x?folderKey={sub}");
+            JToken found = await _host.GetJson($"api/PrinterDirectory/{sub}");
             Assert.Equal("Counter", (string)found["title"]);
             Assert.Equal("445566", (string)found["folderColor"]);
         }
@@ -62,6 +62,18 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public async Task DeletePrinterDir_moves_the_printers_of_the_folders_below_a_deleted_subfolder_to_the_root()
+        {
+            int top = await CreateDir("Plant", "1");
+            int sub = await CreateDir("Line", top.ToString());
+            int leaf = await CreateDir("Station", sub.ToString());
+            await _host.Send(HttpMethod.Post, "api/Printer/new", new { printername = "Station printer", deviceinterface = "TCPIP", ipaddress = "10.8.8.1", folderKey = new[] { leaf.ToString() } });
+            Assert.True((bool)await _host.PostJson("api/PrinterDirectory/DeletePrinterDir", new { SelectedKeys = new[] { sub.ToString() } }));
+            JToken printer = (await _host.GetJson("api/Printer")).Single(p => (string)p["details"][1]["value"] == "10.8.8.1");
+            Assert.Equal(new[] { "1" }, printer["folderKey"].ToObject<string[]>());
+        }
+
+        [Fact]
         public async Task UpdateNewDirList_replaces_the_whole_tree()
         {
             JToken all = await _host.GetJson("api/PrinterDirectory");
@@ -71,6 +83,9 @@ namespace BackEnd.Tests
             JToken after = await _host.GetJson("api/PrinterDirectory");
             Assert.Equal(list.Count, after.Count());
             Assert.Equal("Replaced", (string)after.Last["title"]);
+
+            Assert.False((bool)await _host.PostJson("api/PrinterDirectory/UpdateNewDirList", new { DirectoryList = new object[0] }));
+            Assert.Equal(list.Count, (await _host.GetJson("api/PrinterDirectory")).Count());
         }
 
         [Fact]

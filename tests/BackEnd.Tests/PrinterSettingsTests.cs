@@ -56,6 +56,12 @@ namespace BackEnd.Tests
             Assert.Contains("PRINT_SPEED:8", xml);
             Assert.DoesNotContain("<IW>", xml);
 
+            Set(_source, "PR", "PRINT_MODE", "TT&DT");
+            await GenerateConfigFile(_source);
+            JToken data = await _host.PostJson("api/SaveAndApply/GetConfigFileData", new { value = GeneratedConfig });
+            Assert.Contains(data["settingGroups"], g => ((string)g["settingsContent"]).Contains("PRINT_MODE:TT&DT"));
+            (await _host.Client.GetAsync("api/SaveAndApply/ClearConfigFileData")).EnsureSuccessStatusCode();
+
             _source.AuthenticationEnabled = true;
             HttpResponseMessage locked = await _host.Send(HttpMethod.Post, "api/SaveAndApply/GenerateConfigFile", new { PrinterModel = Model(_source), SettingIdentifiers = new[] { "PR" } });
             Assert.Equal(423, (int)locked.StatusCode);
@@ -114,6 +120,13 @@ namespace BackEnd.Tests
             Assert.StartsWith("\u0012PA,", commands);
             Assert.Contains("SPEED:6", commands);
             Assert.Contains(group, commands);
+        }
+
+        [Fact]
+        public async Task GenerateNFCFile_reports_Wi_Fi_settings_it_could_not_merge()
+        {
+            var request = new { PrinterModel = Model(_source), ExportNFCData = new { Interface = "WIFI_ipv4", InclIPAddress = true, Application = "SBPL" } };
+            Assert.Equal("GEN002", (string)(await _host.PostJson("api/ExportNFC/GenerateNFCFile", request))["responseCode"]);
         }
 
         [Fact]

@@ -35,6 +35,8 @@ namespace BackEnd.Tests
             JToken second = await CreatePrinter("Create", "10.0.0.2");
             Assert.Equal("Create-1", (string)second["printername"]);
             Assert.Single(await _host.GetJson("api/Printer"), p => (string)p["details"][1]["value"] == "10.0.0.1");
+            // A printer without a name is not stored, and the caller is told.
+            Assert.Equal(500, (int)(await _host.Send(HttpMethod.Post, "api/Printer/new", new { deviceinterface = "TCPIP", ipaddress = "10.0.0.9" })).StatusCode);
         }
 
         [Fact]
@@ -55,6 +57,8 @@ namespace BackEnd.Tests
             Assert.Equal(204, (int)response.StatusCode);
             JToken updated = (await _host.GetJson("api/Printer")).Single(p => (string)p["details"][1]["value"] == "10.0.0.44");
             Assert.Equal("Updated", (string)updated["printername"]);
+            // A request without the printer's id is a failure, not a silent no-op.
+            Assert.Equal(500, (int)(await _host.Send(HttpMethod.Put, "api/Printer/x", new { printername = "Lost" })).StatusCode);
         }
 
         [Fact]

@@ -55,14 +55,13 @@ namespace AIOTV2.Classes.Helper
         }
 
         /// <summary>
-        /// The email is appended without URL encoding; a '+' in an address arrives at the service
-        /// as a space.
+        /// The email is URL-encoded, so a '+' in an address reaches the service as a '+'.
         /// </summary>
         public static HttpWebResponse GetUserByEmail(string email)
         {
             AppSettings appSettings = ConfigurationHelper.AppSettings;
 
-            string baseURL = appSettings.DBWebAPIURL + "GetUserByEmail?email=" + email;
+            string baseURL = appSettings.DBWebAPIURL + "GetUserByEmail?email=" + Uri.EscapeDataString(email);
 
             HttpWebRequest httpWebRequest = GetAIOTWebRequest(baseURL, "GET");
             return (HttpWebResponse)httpWebRequest.GetResponse();

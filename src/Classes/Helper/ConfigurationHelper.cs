@@ -13,6 +13,7 @@ namespace AIOTV2.Classes.Helper
 
         public static void Initialize(IConfiguration Configuration)
         {
+            AESCryptography.KeyValue = Configuration["appSettings:AESKey"];
             var appSettings = Configuration.GetSection("appSettings").Get<AppSettings>();
             appSettings = InitializeAppSettings(appSettings);
 

@@ -32,12 +32,13 @@ namespace AIOTV2.Classes.Helper
         }
 
         /// <summary>
-        /// The first row starts at the current pixel and the weights sum to 32, which matches the
-        /// divisor passed in ApplyDither.
+        /// Each row is centred on the current pixel's column, and the first row gives nothing to the
+        /// current pixel or those left of it. The weights sum to 32, which matches the divisor
+        /// passed in ApplyDither.
         /// </summary>
         private static readonly double[][] BurkesMatrix = new double[][]
         {
-            new double[] { 0, 0, 8, 4 },
+            new double[] { 0, 0, 0, 8, 4 },
             new double[] { 2, 4, 8, 4, 2 }
         };
 
@@ -46,7 +47,7 @@ namespace AIOTV2.Classes.Helper
         /// </summary>
         private static readonly double[][] StuckiMatrix = new double[][]
         {
-            new double[] { 0, 0, 8, 4, 2 },
+            new double[] { 0, 0, 0, 8, 4 },
             new double[] { 2, 4, 8, 4, 2 },
             new double[] { 1, 2, 4, 2, 1 }
         };
@@ -56,7 +57,7 @@ namespace AIOTV2.Classes.Helper
         /// </summary>
         private static readonly double[][] JarvisJudiceNinkeMatrix = new double[][]
         {
-            new double[] { 0, 0, 7, 5, 3 },
+            new double[] { 0, 0, 0, 7, 5 },
             new double[] { 3, 5, 7, 5, 3 },
             new double[] { 1, 3, 5, 3, 1 }
         };
@@ -66,7 +67,7 @@ namespace AIOTV2.Classes.Helper
         /// </summary>
         private static readonly double[][] SierraMatrix = new double[][]
         {
-            new double[] { 0, 0, 5, 3, 2 },
+            new double[] { 0, 0, 0, 5, 3 },
             new double[] { 2, 4, 5, 4, 2 },
             new double[] { 0, 2, 3, 2, 0 }
         };
@@ -77,11 +78,10 @@ namespace AIOTV2.Classes.Helper
         /// </summary>
         private static readonly double[][] StevensonArceMatrix = new double[][]
         {
-            new double[] { 0, 0, 0, 0, 32, 0, 0, 0, 0 },
-            new double[] { 0, 0, 0, 12, 26, 12, 0, 0, 0 },
-            new double[] { 0, 0, 12, 26, 12, 0, 0, 0, 0 },
-            new double[] { 0, 12, 26, 12, 0, 0, 0, 0, 0 },
-            new double[] { 5, 12, 26, 12, 5, 0, 0, 0, 0 }
+            new double[] { 0, 0, 0, 0, 0, 32, 0 },
+            new double[] { 12, 0, 26, 0, 30, 0, 16 },
+            new double[] { 0, 12, 0, 26, 0, 12, 0 },
+            new double[] { 5, 0, 12, 0, 12, 0, 5 }
         };
 
         /// <summary>
@@ -168,12 +168,12 @@ namespace AIOTV2.Classes.Helper
         {
             double[][] matrix = new double[][]
             {
-                new double[] { 0, 7 },
+                new double[] { 0, 0, 7 },
                 new double[] { 3, 5, 1 }
             };
 
-            // The weights 7, 3, 5 and 1 sum to 16. The first row's 7 lands at mx=0, the current
-            // pixel, because the centre index is 1 and the first row has width 2.
+            // The weights 7, 3, 5 and 1 sum to 16. The first row's 7 lands on the pixel right of
+            // the current one, which is the centre index 1.
             return ErrorDiffusionDither(image, matrix, 16.0);
         }
 

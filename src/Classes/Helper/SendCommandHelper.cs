@@ -38,16 +38,22 @@ namespace AIOTV2.Classes.Helper
             ((Printer)basicPrinter).SetTimeout(timeout);
             const int ENCODING = 1000;
 
-            if (hasReply)
+            try
             {
-                byte[] response = basicPrinter.QueryProgress(command, ENCODING, shouldEncrypt);
-                printerResponse = Encoding.UTF8.GetString(response);
+                if (hasReply)
+                {
+                    byte[] response = basicPrinter.QueryProgress(command, ENCODING, shouldEncrypt);
+                    printerResponse = Encoding.UTF8.GetString(response);
+                }
+                else
+                {
+                    basicPrinter.SendProgress(command, ENCODING, shouldEncrypt);
+                }
             }
-            else
+            finally
             {
-                basicPrinter.SendProgress(command, ENCODING, shouldEncrypt);
+                basicPrinter.OnProgressChanged -= progressCallback;
             }
-            basicPrinter.OnProgressChanged -= progressCallback;
 
             return printerResponse;
         }
@@ -61,16 +67,22 @@ namespace AIOTV2.Classes.Helper
             basicPrinter.OnProgressPercentageChanged += progressCallback;
             const int ENCODING = 1000;
 
-            if (hasReply)
+            try
             {
-                byte[] response = basicPrinter.QueryProgress(command, ENCODING, shouldEncrypt);
-                printerResponse = Encoding.UTF8.GetString(response);
+                if (hasReply)
+                {
+                    byte[] response = basicPrinter.QueryProgress(command, ENCODING, shouldEncrypt);
+                    printerResponse = Encoding.UTF8.GetString(response);
+                }
+                else
+                {
+                    basicPrinter.SendProgress(command, ENCODING, shouldEncrypt);
+                }
             }
-            else
+            finally
             {
-                basicPrinter.SendProgress(command, ENCODING, shouldEncrypt);
+                basicPrinter.OnProgressPercentageChanged -= progressCallback;
             }
-            basicPrinter.OnProgressPercentageChanged -= progressCallback;
 
             return printerResponse;
         }

@@ -67,8 +67,9 @@ namespace AIOTV2.Classes.Services
             var candidates = _conversionData.Where(c => c.ZEUS_SettingKey == settingKey &&
                 (string.IsNullOrEmpty(c.ZEUS_Value) || string.IsNullOrEmpty(sourceValue) || c.ZEUS_Value == sourceValue));
 
-            // Only a rule whose firmware version equals the current one qualifies. Parse cannot
-            // throw here because the filter passes only versions that TryParse accepted.
+            // A rule qualifies when its firmware version is the current one or older, and the
+            // newest of those wins. Parse cannot throw here because the filter passes only
+            // versions that TryParse accepted.
             var result = candidates
                 .Where(c => IsApplicableVersion(c.ZEUS_FirmwareVersion, _firmwareVersion))
                 .OrderByDescending(c => NuGetVersion.Parse(c.ZEUS_FirmwareVersion))
@@ -124,8 +125,8 @@ namespace AIOTV2.Classes.Services
             if (!NuGetVersion.TryParse(currentVersion, out var currentNuGetVersion))
                 return false;
 
-            // Equality uses NuGet rules, so "1.2" equals "1.2.0".
-            return currentNuGetVersion == dbNuGetVersion;
+            // Compared by NuGet rules, so "1.2" equals "1.2.0".
+            return currentNuGetVersion >= dbNuGetVersion;
         }
     }
 }

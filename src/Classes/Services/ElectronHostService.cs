@@ -420,6 +420,10 @@ namespace AIOTV2.Classes.Services
                         Electron.IpcMain.Send(mainWindow, "dalvafen-auth-logout-defaultbrowser-reply", "UserLocal_NotFound");
                     }
                 }
+                finally
+                {
+                    response?.Close();
+                }
             });
 
 

@@ -73,8 +73,8 @@ namespace AIOTV2.Classes.Utils
                 case (char)5:
                     convertToChr = "@";
                     break;
-                // The digit '0' is remapped as well, not only control codes.
-                case '0':
+                // CAN (0x18); printable characters such as the digit '0' stay as they are.
+                case (char)24:
                     convertToChr = "!";
                     break;
                 default:
@@ -96,23 +96,23 @@ namespace AIOTV2.Classes.Utils
             {
                 return 2500;
             }
-            else if (commandSize > 500000 && commandSize < 1000000)
+            else if (commandSize >= 500000 && commandSize < 1000000)
             {
                 return 5000;
             }
-            else if (commandSize > 1000000 && commandSize < 2500000)
+            else if (commandSize >= 1000000 && commandSize < 2500000)
             {
                 return 7500;
             }
-            else if (commandSize > 2500000 && commandSize < 5000000)
+            else if (commandSize >= 2500000 && commandSize < 5000000)
             {
                 return 10000;
             }
-            else if (commandSize > 5000000 && commandSize < 7500000)
+            else if (commandSize >= 5000000 && commandSize < 7500000)
             {
                 return 15000;
             }
-            else if (commandSize > 7500000 && commandSize < 10000000)
+            else if (commandSize >= 7500000 && commandSize < 10000000)
             {
                 return 20000;
             }

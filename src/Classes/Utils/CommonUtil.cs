@@ -228,6 +228,23 @@ namespace AIOTV2.Classes.Utils
                     return intParts1[i] > intParts2[i] ? 1 : -1;
                 }
             }
+            else
+            {
+                // Lexicographical mode compares the parts as text, e.g. "2b" is after "2a".
+                for (var i = 0; i < parts1.Length; ++i)
+                {
+                    if (parts2.Length == i)
+                    {
+                        return 1;
+                    }
+
+                    int order = string.CompareOrdinal(parts1[i], parts2[i]);
+                    if (order != 0)
+                    {
+                        return order > 0 ? 1 : -1;
+                    }
+                }
+            }
 
             // In numeric mode this is reached when v2 has extra parts after an equal prefix.
             if (parts1.Length != parts2.Length)

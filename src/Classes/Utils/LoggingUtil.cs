@@ -143,7 +143,8 @@ namespace AIOTV2.Classes.Utils
             }
             catch (Exception e)
             {
-                Log("Error", e.ToString(), "DeviceInfo");
+                // Not logged as "Error", which would gather the device info again.
+                Log("DeviceInfoError", e.ToString(), "DeviceInfo");
             }
 
 

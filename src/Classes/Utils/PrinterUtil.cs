@@ -430,7 +430,7 @@ namespace AIOTV2.Classes.Utils
                     };
                     break;
                 case "WARNING":
-                    var values = value.Split(',');
+                    var values = value.TrimStart(':').Split(',');
                     var warningStatusList = new List<string>();
                     foreach (var val in values)
                     {
@@ -462,7 +462,7 @@ namespace AIOTV2.Classes.Utils
                     printerStatus.warningStatusList = warningStatusList;
                     break;
                 case "ERROR":
-                    var errors = value.Split(',');
+                    var errors = value.TrimStart(':').Split(',');
                     var errorStatusList = new List<string>();
                     foreach (var val in errors)
                     {
@@ -524,7 +524,7 @@ namespace AIOTV2.Classes.Utils
 
         public static bool CheckIfPrinterIsUsingRED(PrinterStatus printerStatus)
         {
-            if (printerStatus.authenticationEnabled != null && printerStatus.authenticationEnabled != "")
+            if (printerStatus.authenticationEnabled == PrinterStatusConstant.AUTHENTICATION_ENABLED)
             {
                 return true;
             }
