@@ -89,6 +89,11 @@ namespace BackEnd.Tests
             HttpResponseMessage deleted = await _host.Send(HttpMethod.Post, "api/PrinterConfig/DeletePrinterDisplayCustomization", new { printerModel = Model("CL4NX Series"), row = 0, isDeleteAll = false });
             Assert.Equal(200, (int)deleted.StatusCode);
             Assert.Empty(_printer.Files["CA/8"]);
+            // The left-hand S84 model's seventh file is its own paper video.
+            _printer.Files["CA/9"] = new Dictionary<string, byte[]> { ["S84NX_LH_replacePaper.webm"] = new byte[1] };
+            HttpResponseMessage leftHand = await _host.Send(HttpMethod.Post, "api/PrinterConfig/DeletePrinterDisplayCustomization", new { printerModel = Model("S84-ex LH Series"), row = 6, isDeleteAll = false });
+            Assert.Equal(200, (int)leftHand.StatusCode);
+            Assert.Empty(_printer.Files["CA/9"]);
             HttpResponseMessage noList = await _host.Send(HttpMethod.Post, "api/PrinterConfig/DeletePrinterDisplayCustomization", new { printerModel = Model("CL4NX Series"), isDeleteAll = true });
             Assert.Equal(500, (int)noList.StatusCode);
         }

@@ -1,4 +1,6 @@
 using System.IO.Compression;
+using AIOTV2.Classes.Helper;
+using AIOTV2.Models;
 using Newtonsoft.Json.Linq;
 using PrinterStandIn;
 
@@ -83,6 +85,25 @@ namespace BackEnd.Tests
 
             await GenerateConfigFile(_target);
             Assert.Contains("PRINT_SPEED:9", File.ReadAllText(GeneratedConfig));
+        }
+
+        [Fact]
+        public async Task ApplySingleSettingGroup_converts_by_the_newest_rule_for_the_printer_firmware_or_an_older_one()
+        {
+            LiteDBHelper.SaveAndApplyConversionCollection.Insert(new SaveAndApplyConversion { No = 91, CLNX_SettingKey = "PRINT_SPEED", ZEUS_SettingKey = "PRINT_SPEED", CLNX_Value = "9", ZEUS_Value = "7", ZEUS_FirmwareVersion = "1.10.0", RW = "RW", Identifier = "PR" });
+            LiteDBHelper.SaveAndApplyConversionCollection.Insert(new SaveAndApplyConversion { No = 92, CLNX_SettingKey = "PRINT_SPEED", ZEUS_SettingKey = "PRINT_SPEED", CLNX_Value = "9", ZEUS_Value = "5", ZEUS_FirmwareVersion = "1.14.0", RW = "RW", Identifier = "PR" });
+            try
+            {
+                Set(_source, "PR", "PRINT_SPEED", "9");
+                await GenerateConfigFile(_source);
+                await _host.PostJson("api/SaveAndApply/GetConfigFileData", new { value = GeneratedConfig });
+                await _host.PostJson("api/SaveAndApply/ApplySingleSettingGroup", new { PrinterModel = Model(_target, "CL4NX 305dpi"), SettingIdentifier = "PR" });
+                Assert.Equal("7", Setting(_target, "PR", "PRINT_SPEED"));
+            }
+            finally
+            {
+                LiteDBHelper.SaveAndApplyConversionCollection.DeleteAll();
+            }
         }
 
         [Fact]
