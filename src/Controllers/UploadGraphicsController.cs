@@ -863,7 +863,7 @@ public IActionResult GetPrinterGraphicsList(CommonSendCommand commonSendCommand)
                             foreach (var item in arr)
                             {
 
-                                if (iCount == 1)
+                                if (iCount == 1 && item.Length > 5)
                                 {
                                     //In SBPL Manual
                                     //41072-1-1-5-1 SB,[File name],[Print format],[Applicable model],[byte count] FeedBack
