@@ -1281,7 +1281,7 @@ namespace AIOTV2.Controllers
                         if (i == 1 && item.Length > 38)
                         {
                             string indexnumber = item.Substring(4, 1).Trim().Replace("\0", "0") + item.Substring(5, 1).Trim().Replace("\0", "0");
-                            if (item.Length > 38 && indexnumber == "00")
+                            if (indexnumber == "00")
                             {
                                 result = item.Substring(6, 32).Replace("\0", "");
                                 break;

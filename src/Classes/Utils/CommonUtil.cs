@@ -210,43 +210,25 @@ namespace AIOTV2.Classes.Utils
                 intParts2 = parts2.Select(int.Parse).ToArray();
             }
 
-            if (intParts1 != null)
+            for (var i = 0; i < parts1.Length; ++i)
             {
-                for (var i = 0; i < intParts1.Length; ++i)
+                if (parts2.Length == i)
                 {
-                    if (intParts2.Length == i)
-                    {
-                        // v1 has more parts after an equal prefix, so it is the greater.
-                        return 1;
-                    }
-
-                    if (intParts1[i] == intParts2[i])
-                    {
-                        continue;
-                    }
-
-                    return intParts1[i] > intParts2[i] ? 1 : -1;
+                    // v1 has more parts after an equal prefix, so it is the greater.
+                    return 1;
                 }
-            }
-            else
-            {
+
                 // Lexicographical mode compares the parts as text, e.g. "2b" is after "2a".
-                for (var i = 0; i < parts1.Length; ++i)
+                int order = intParts1 != null ? intParts1[i].CompareTo(intParts2[i]) : string.CompareOrdinal(parts1[i], parts2[i]);
+                if (order == 0)
                 {
-                    if (parts2.Length == i)
-                    {
-                        return 1;
-                    }
-
-                    int order = string.CompareOrdinal(parts1[i], parts2[i]);
-                    if (order != 0)
-                    {
-                        return order > 0 ? 1 : -1;
-                    }
+                    continue;
                 }
+
+                return order > 0 ? 1 : -1;
             }
 
-            // In numeric mode this is reached when v2 has extra parts after an equal prefix.
+            // This is reached when the parts are equal, or v2 has extra parts after an equal prefix.
             if (parts1.Length != parts2.Length)
             {
                 return -1;

@@ -524,7 +524,7 @@ namespace AIOTV2.Classes.Utils
 
         public static bool CheckIfPrinterIsUsingRED(PrinterStatus printerStatus)
         {
-            if (printerStatus.authenticationEnabled == PrinterStatusConstant.AUTHENTICATION_ENABLED)
+            if (CheckIfPrinterIsUsingRED(printerStatus.authenticationEnabled))
             {
                 return true;
             }
