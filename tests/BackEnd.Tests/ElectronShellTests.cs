@@ -104,7 +104,14 @@ namespace BackEnd.Tests
             using var shell = new ElectronShell(install: folder);
             shell.Ipc("update-app-now", "");
             shell.WaitFor(e => Is(e, "app-exit"), 30);
-            string[] started = File.ReadAllLines(Path.Combine(folder, "updater.log"));
+            // The updater runs on its own, so its log may still be being written when the shell exits.
+            string log = Path.Combine(folder, "updater.log");
+            DateTime end = DateTime.UtcNow.AddSeconds(10);
+            while ((!File.Exists(log) || File.ReadAllLines(log).Length < 5) && DateTime.UtcNow < end)
+            {
+                Thread.Sleep(100);
+            }
+            string[] started = File.ReadAllLines(log);
             string bin = Path.Combine(folder, "app", "resources", "bin");
             Assert.Equal(new[] { Path.Combine(bin, "..", "..", "..", "updater.exe"), "/checknow", "-minuseractions", "-restartapp", Path.Combine(bin, "..", "..", "Main.exe") }, started);
         }
