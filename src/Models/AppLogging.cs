@@ -199,8 +199,8 @@ namespace AIOTV2.Models
                 LiteDBHelper.AppLoggingEasyRFIDCollection.Update(item);
             }
 
-            var appLoggingDownloadFirmwareLibrarylList = LiteDBHelper.AppLoggingDownloadFirmwareLibraryCollection.FindAll().ToList();
-            foreach (AppLoggingDownloadFirmwareLibrary item in appLoggingDownloadFirmwareLibrarylList)
+            var appLoggingDownloadFirmwareLibraryList = LiteDBHelper.AppLoggingDownloadFirmwareLibraryCollection.FindAll().ToList();
+            foreach (AppLoggingDownloadFirmwareLibrary item in appLoggingDownloadFirmwareLibraryList)
             {
                 item.IsReadyToSync = true;
                 LiteDBHelper.AppLoggingDownloadFirmwareLibraryCollection.Update(item);
@@ -225,7 +225,7 @@ namespace AIOTV2.Models
             return appLoggingEasyRfidList;
         }
 
-        private List<AppLoggingDownloadFirmwareLibrary> GetAppLogggingDownloadFirmwareLibList()
+        private List<AppLoggingDownloadFirmwareLibrary> GetAppLoggingDownloadFirmwareLibList()
         {
             List<AppLoggingDownloadFirmwareLibrary> appLoggingDownloadFirmwareLibraryList = LiteDBHelper.AppLoggingDownloadFirmwareLibraryCollection.FindAll().ToList();
             return appLoggingDownloadFirmwareLibraryList;
@@ -238,7 +238,7 @@ namespace AIOTV2.Models
             appLogging.appLoggingGeneralList = GetAppLoggingGeneralList();
             appLogging.appLoggingFileDownloadList = GetAppLoggingFileDownloadList();
             appLogging.appLoggingEasyRFIDList = GetAppLoggingEasyRfidList();
-            appLogging.appLoggingDownloadFirmwareLibraryList = GetAppLogggingDownloadFirmwareLibList();
+            appLogging.appLoggingDownloadFirmwareLibraryList = GetAppLoggingDownloadFirmwareLibList();
             return appLogging;
         }
 
@@ -278,7 +278,6 @@ namespace AIOTV2.Models
         /// </summary>
         public Response.AIOT_API_Response SyncLocalAppLoggingToCloud()
         {
-            AppLoggingGeneral appLogging = new AppLoggingGeneral();
             Response.AIOT_API_Response apiResp = new Response.AIOT_API_Response();
             try
             {
@@ -327,10 +326,9 @@ namespace AIOTV2.Models
                             {
                                 String result = RespReader.ReadToEnd();
                                 LoggingUtil.EventLogging("response", result != null ? result : "null", "SyncLocalAppLoggingToCloud");
-                                Response.AIOT_API_Response response = new Response.AIOT_API_Response();
                                 // A null or non-JSON reply makes response null and the next line
                                 // throws, which ends up as "GEN002".
-                                response = JsonConvert.DeserializeObject<Response.AIOT_API_Response>(result);
+                                Response.AIOT_API_Response response = JsonConvert.DeserializeObject<Response.AIOT_API_Response>(result);
 
                                 // On any other code the records stay flagged and are resent and
                                 // deleted on the next successful sync.

@@ -189,12 +189,7 @@ namespace AIOTV2.Models
         /// </summary>
         public string DefaultUserCountry()
         {
-            Machine machineInfo = new Machine()
-            {
-                Region = AIOTV2.Classes.RegionAndLanguageHelper.GetMachineCurrentLocationAbbr()
-            };
-
-            return machineInfo.Region;
+            return AIOTV2.Classes.RegionAndLanguageHelper.GetMachineCurrentLocationAbbr();
         }
 
         

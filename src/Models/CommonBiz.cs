@@ -204,11 +204,7 @@ namespace AIOTV2.Models
                     //This is to update the country library if the user has never updated it before
                     if (!i.appPreference.generalSettings.updatedDateTime.HasValue)
                     {
-                        Machine machineInfo = new Machine()
-                        {
-                            Region = AIOTV2.Classes.RegionAndLanguageHelper.GetMachineCurrentLocationAbbr()
-                        };
-                        i.appPreference.generalSettings.country = machineInfo.Region;
+                        i.appPreference.generalSettings.country = AIOTV2.Classes.RegionAndLanguageHelper.GetMachineCurrentLocationAbbr();
                     }
                     appPreference = i.appPreference;
 
