@@ -91,8 +91,7 @@ namespace AIOTV2
             }
             app.UseStaticFiles();
             app.UseSpaStaticFiles();
-            // CORS must sit between UseRouting's neighbours here and before UseEndpoints so
-            // endpoint responses carry the CORS headers.
+            // CORS comes before UseEndpoints so endpoint responses carry the CORS headers.
             app.UseCors("CorsPolicy");
             app.UseRouting();
             lifetime.ApplicationStopping.Register(() =>

@@ -35,9 +35,7 @@ public class AESCryptography
                         var resultNew = new byte[iv.Length + encrypted.Length];
                         Buffer.BlockCopy(iv, 0, resultNew, 0, iv.Length);
                         Buffer.BlockCopy(encrypted, 0, resultNew, iv.Length, encrypted.Length);
-                        var result = Convert.ToBase64String(resultNew);
-                        var v = Convert.FromBase64String(result);
-                        return result;
+                        return Convert.ToBase64String(resultNew);
                     }
                 }
             }

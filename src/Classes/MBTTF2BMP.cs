@@ -176,7 +176,7 @@ namespace AIOTV2.Classes
              Font font = null;
             MBTTFDownloadCMD dwncmd = null;
             byte[][] FontData = null;
-            int numChar = (int)SelectedUnicodes.Length;
+            int numChar = SelectedUnicodes.Length;
 
 
 
@@ -194,17 +194,17 @@ namespace AIOTV2.Classes
             int ofs = 0;
             if (Italic) ofs = (int)(tm.tmHeight * 0.24933);
             int charbytesize = (tm.tmMaxCharWidth + ofs + 7) / 8;
-            charbytesize *= (int)tm.tmHeight;
-            dwncmd.SetCharInfo(tm.tmMaxCharWidth + ofs, (int)tm.tmHeight, (int)charbytesize, StartChar, EndChar);
-            dwncmd.SetFontParam((int)tm.tmWeight, (int)(tm.tmAveCharWidth + ofs), (int)tm.tmAscent, (int)0);
+            charbytesize *= tm.tmHeight;
+            dwncmd.SetCharInfo(tm.tmMaxCharWidth + ofs, tm.tmHeight, charbytesize, StartChar, EndChar);
+            dwncmd.SetFontParam(tm.tmWeight, tm.tmAveCharWidth + ofs, tm.tmAscent, 0);
             dwncmd.SetFontFlags(tm.tmItalic, (byte)(tm.tmPitchAndFamily & 0x0f), (byte)(tm.tmPitchAndFamily & 0xf0), tm.tmCharSet);
 
                 if (dPrinter.series.Equals(SATOPrinterSeries.MB200I) || dPrinter.series.Equals(SATOPrinterSeries.MB400I) || dPrinter.series.Equals(SATOPrinterSeries.MB410I))
                 {
-                    dwncmd.SetTotalSize((int)(numChar * charbytesize));
+                    dwncmd.SetTotalSize(numChar * charbytesize);
                 }
             else
-                dwncmd.SetTotalSize((int)(numChar * (charbytesize + 10)));
+                dwncmd.SetTotalSize(numChar * (charbytesize + 10));
 
             FontData = new byte[numChar + 1][];
             FontData[0] = dwncmd.GetPWFontCmdHeader();
@@ -215,7 +215,7 @@ namespace AIOTV2.Classes
                 Size size;
                     Bitmap bmp = CreateFontBitmap(font, (char)SelectedUnicodes[j], tm, out size);
                     dwncmd.SetCharEffectiveSize(size.Width, size.Height, 0, 0);
-                    int n_code = ((int)SelectedUnicodes[j] & 0xff) << 8 | ((SelectedUnicodes[j] >> 8)) & 0xff;
+                    int n_code = (SelectedUnicodes[j] & 0xff) << 8 | ((SelectedUnicodes[j] >> 8)) & 0xff;
                     FontData[ic] = dwncmd.GetPWFontData(n_code, bmp);
                     bmp.Dispose();
                     ic++;
@@ -227,8 +227,7 @@ namespace AIOTV2.Classes
 
         public static void GenerateFontPreview(string FontName, int SizePt, bool Bold, bool Italic, string previewContent= "ABCabc123", string previewFileName = "Font_Preview")
         {
-            Font font = null;
-            font = GetFont(FontName, SizePt, Bold, Italic);
+            Font font = GetFont(FontName, SizePt, Bold, Italic);
             staticsMBTTFDownload.TEXTMETRIC tm = staticsMBTTFDownload.GetTextMetrics(font);
             CreateFontBitmapPreview(font, tm, previewContent, previewFileName);
             font.Dispose();

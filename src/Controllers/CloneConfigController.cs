@@ -40,7 +40,7 @@ namespace AIOTV2.Controllers
                 
                 if (!PrinterUtil.IsPrinterConnected(commonSendCommand.PrinterModel))
                 {
-                    aiotResponse.ResponseCode = ResponseCodeConstantClass.SBP002;
+                    aiotResponse.ResponseCode = ResponseConstant.SBPL_Response_Empty;
                     aiotResponse.ResponseMessage = ErrorMessage = "No Response from Printer";
                     return aiotResponse;
                 }
@@ -99,7 +99,7 @@ namespace AIOTV2.Controllers
                 if (_responseList.Count == 0)
                 {
                     _printer.Disconnect();
-                    aiotResponse.ResponseCode = ResponseCodeConstantClass.SBP002;
+                    aiotResponse.ResponseCode = ResponseConstant.SBPL_Response_Empty;
                     aiotResponse.ResponseMessage = ErrorMessage = "No Response from Printer";
                     return aiotResponse;
                 }
@@ -107,14 +107,14 @@ namespace AIOTV2.Controllers
                 if (validCommand == NAK)
                 {
                     _printer.Disconnect();
-                    aiotResponse.ResponseCode = ResponseCodeConstantClass.SBP003;
+                    aiotResponse.ResponseCode = ResponseConstant.SBPL_Response_Error;
                     aiotResponse.ResponseMessage = ErrorMessage = "SBPL Command Error (NAK)";
                     return aiotResponse;
                 }
                 if (validCommand != ETX)
                 {
                     _printer.Disconnect();
-                    aiotResponse.ResponseCode = ResponseCodeConstantClass.SBP004;
+                    aiotResponse.ResponseCode = ResponseConstant.SBPL_Response_Incomplete;
                     aiotResponse.ResponseMessage = ErrorMessage = "Incomplete Response from Printer";
                     return aiotResponse;
                 }
@@ -124,7 +124,7 @@ namespace AIOTV2.Controllers
                 {
                     res = res.Concat(_responseList[i]).ToArray();
                 }
-                string[] hexString = CommonUtil.ByteAHexStringA(res);
+                string[] hexString = CommonUtil.ByteArrayToHexStringArray(res);
                 
                 Thread.Sleep(200);
                 if (hexString != null && hexString.Length > 0)
@@ -159,7 +159,7 @@ namespace AIOTV2.Controllers
                 }
                 else
                 {
-                    aiotResponse.ResponseCode = ResponseCodeConstantClass.SBP002;
+                    aiotResponse.ResponseCode = ResponseConstant.SBPL_Response_Empty;
                     ErrorMessage = "SBPL Command no response from Printer";
                 }
                 
@@ -171,13 +171,13 @@ namespace AIOTV2.Controllers
             {
                 _printer.Disconnect();
                 LoggingUtil.Log("Error", ex.ToString(), "GenerateCloneConfigFile");
-                aiotResponse.ResponseCode = ResponseCodeConstantClass.GEN002;
+                aiotResponse.ResponseCode = ResponseConstant.CSharp_Exception;
                 ErrorMessage = ex.Message;
             }
 
             if(ErrorMessage == "")
             {
-                aiotResponse.ResponseCode = ResponseCodeConstantClass.GEN000;
+                aiotResponse.ResponseCode = ResponseConstant.Generic_Success;
             }
             else
             {
@@ -222,13 +222,13 @@ namespace AIOTV2.Controllers
             catch (Exception ex)
             {
                 LoggingUtil.Log("Error", ex.ToString(), "ExportCloneConfigFile");
-                aiotResponse.ResponseCode = ResponseCodeConstantClass.GEN002;
+                aiotResponse.ResponseCode = ResponseConstant.CSharp_Exception;
                 ErrorMessage = "Exception Occurred: " + ex.Message;
             }
 
             if (ErrorMessage == "")
             {
-                aiotResponse.ResponseCode = ResponseCodeConstantClass.GEN000;
+                aiotResponse.ResponseCode = ResponseConstant.Generic_Success;
             }
             else
             {

@@ -79,9 +79,7 @@ namespace AIOTV2.Classes.Helper
         /// </summary>
         public static User GetUserByEmail(string email)
         {
-            HttpWebResponse response = null;
-
-            response = AIOTWebAPIHelper.GetUserByEmail(email);
+            HttpWebResponse response = AIOTWebAPIHelper.GetUserByEmail(email);
 
             using (Stream stream = response.GetResponseStream() ?? Stream.Null)
             {

@@ -31,9 +31,6 @@ namespace AIOTV2.Classes.Helper
             appSettings.LoginID = AESCryptography.Decrypt(appSettings.LoginID);
             appSettings.Password = AESCryptography.Decrypt(appSettings.Password);
             appSettings.AIOTV2ConfigPassword = AESCryptography.Decrypt(appSettings.AIOTV2ConfigPassword);
-            // These two assignments leave the values unchanged and are kept as read.
-            appSettings.ZendeskAPIToken = appSettings.ZendeskAPIToken;
-            appSettings.ZendeskSubdomain = appSettings.ZendeskSubdomain;
             return appSettings;
         }
     }

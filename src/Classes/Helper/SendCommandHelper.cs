@@ -35,7 +35,7 @@ namespace AIOTV2.Classes.Helper
             string printerResponse = "";
             // The handler is attached only for this call and is removed after the call returns.
             basicPrinter.OnProgressChanged += progressCallback;
-            ((Printer)basicPrinter).SetTimeout(timeout);
+            basicPrinter.SetTimeout(timeout);
             const int ENCODING = 1000;
 
             try

@@ -11,9 +11,9 @@ namespace AIOTV2.Classes.Utils
     public class CommandUtil
     {
         /// <summary>
-        /// To the get field value from SBPL.
+        /// Gets the value of a field from an SBPL reply.
         /// </summary>
-        /// <param name="SBPLCommand">To the get field value from SBPL.</param>
+        /// <param name="SBPLCommand">The SBPL reply to search.</param>
         public static string GetFieldValueFromSBPL(string SBPLCommand, string FieldName)
         {
             // Returns the text after the first colon of the first CRLF-separated row containing
@@ -42,9 +42,9 @@ namespace AIOTV2.Classes.Utils
         }
 
         /// <summary>
-        /// To the change chr(x) non standard value.
+        /// Changes a control character to its non-standard SBPL substitute.
         /// </summary>
-        /// <param name="command">To the change chr(x) non standard value.</param>
+        /// <param name="command">The character to change.</param>
         public static char ChangeCharSBPLNonStd(char command, PrinterModel printer)
         {
             // Protocol "0" keeps control characters as they are. Any other value maps them to
@@ -61,10 +61,10 @@ namespace AIOTV2.Classes.Utils
                 case (char)27:
                     convertToChr = "^";
                     break;
-                case (char)2:
+                case ASCIIConstants.STX:
                     convertToChr = "{";
                     break;
-                case (char)3:
+                case ASCIIConstants.ETX:
                     convertToChr = "}";
                     break;
                 case (char)0:
@@ -85,9 +85,9 @@ namespace AIOTV2.Classes.Utils
         }
 
         /// <summary>
-        /// To the get command timeout.
+        /// Gets the send timeout for a command.
         /// </summary>
-        /// <param name="commandSize">To the get command timeout.</param>
+        /// <param name="commandSize">The command's size in bytes.</param>
         public static int GetCommandTimeout(int commandSize)
         {
             // The timeout in milliseconds grows with command size in bytes, e.g. 750,000 bytes

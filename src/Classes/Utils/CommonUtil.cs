@@ -30,9 +30,9 @@ namespace AIOTV2.Classes.Utils
     public class CommonUtil
     {
         /// <summary>
-        /// To the get custom encoding.
+        /// Gets the encoding of a code page.
         /// </summary>
-        /// <param name="code">To the get custom encoding.</param>
+        /// <param name="code">The code page number.</param>
         public static Encoding GetCustomEncoding(int code = 1252)
         {
             // .NET 6 ships only a few encodings. Without this provider, code pages such as 1252
@@ -45,13 +45,11 @@ namespace AIOTV2.Classes.Utils
         }
 
         /// <summary>
-        /// To the byta a hexstringa.
+        /// Converts each byte to a two-digit hex string.
         /// </summary>
         /// <param name="bytedata">Bytes to convert to hex strings.</param>
-        public static string[] ByteAHexStringA(byte[] bytedata)
+        public static string[] ByteArrayToHexStringArray(byte[] bytedata)
         {
-            var result = new string[] { "" };
-
             // Null input returns null. Otherwise there is one hex string per byte, in the same
             // order.
             if (bytedata == null)
@@ -59,19 +57,11 @@ namespace AIOTV2.Classes.Utils
                 return null;
             }
 
-            result = new string[bytedata.Length];
-            string[] resultB = new string[bytedata.Length];
+            string[] result = new string[bytedata.Length];
 
             for (int i = 0; i < bytedata.Length; ++i)
             {
                 result[i] = Conversion.IntToHex(bytedata[i], 1);
-            }
-
-            var hexString = System.Text.Encoding.Default.GetString(bytedata);
-
-            for (int i = 0; i < hexString.Length; i++)
-            {
-                resultB[i] = Conversion.IntToHex(hexString[i], 1);
             }
 
             return result;
@@ -171,9 +161,9 @@ namespace AIOTV2.Classes.Utils
 
 
         /// <summary>
-        /// To the version compare.
+        /// Compares two dot-separated version strings.
         /// </summary>
-        /// <param name="v1">To the version compare.</param>
+        /// <param name="v1">The version to compare with v2.</param>
         public static int VersionCompare(string v1, string v2, bool lexicographical = false, bool zeroExtend = false)
         {
             // Returns 1, -1 or 0, comparing dot-separated parts as numbers, e.g. "1.2.10" against

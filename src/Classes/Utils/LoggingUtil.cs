@@ -18,9 +18,9 @@ namespace AIOTV2.Classes.Utils
         public static bool HasThrownLogException = false;
 
         /// <summary>
-        /// To the logging.
+        /// Writes one entry to the log file.
         /// </summary>
-        /// <param name="msgKey">To the logging.</param>
+        /// <param name="msgKey">The entry's kind, such as "Error".</param>
         public static void Log(string msgKey, string msgValue, string function)
         {
             try
@@ -40,14 +40,13 @@ namespace AIOTV2.Classes.Utils
                 ILog log = log4net.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
                 Dictionary<string, object> logObj = new Dictionary<string, object>();
-                logObj = new Dictionary<string, object>();
                 logObj.Add(msgKey, msgValue);
 
                 // Errors also log device info at Info level, while the message itself goes out at
                 // Debug level.
                 if (msgKey == "Error")
                 {
-                    log.Info(LoggingUtil.GetDevicenfoForLogging());
+                    log.Info(LoggingUtil.GetDeviceInfoForLogging());
                     log.Debug($"{function}: {CommonUtil.JsonObjToString(logObj)}");
                 }
                 else
@@ -118,7 +117,7 @@ namespace AIOTV2.Classes.Utils
             return path;
         }
 
-        public static string GetDevicenfoForLogging()
+        public static string GetDeviceInfoForLogging()
         {
             string retVal = "";
 

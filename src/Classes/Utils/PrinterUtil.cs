@@ -187,13 +187,13 @@ namespace AIOTV2.Classes.Utils
                 pgResponse = pgResponse.Substring(0, pgResponse.IndexOf(ASCIIConstants.ETX));
             }
 
-            bool isVaildPGResult = false;
+            bool isValidPGResult = false;
 
             if (pgResponse.Contains("PS") && pgResponse.Contains("RS") && pgResponse.Contains("RE") && pgResponse.Contains("PE") && pgResponse.Contains("EN") && pgResponse.Contains("BT") && pgResponse.Contains("Q")
                 || pgResponse.Contains("STATUS") && pgResponse.Contains("WARNING"))
-                isVaildPGResult = true;
+                isValidPGResult = true;
 
-            return (isVaildPGResult, pgResponse);
+            return (isValidPGResult, pgResponse);
         }
 
         public static PrinterStatus GetPrinterStatusFromPGData(string pgData)
