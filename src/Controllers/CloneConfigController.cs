@@ -73,10 +73,10 @@ namespace AIOTV2.Controllers
                 {
                     if (_responseList.Count > 0)
                     {
-                        byte[] test = _responseList[_responseList.Count - 1];
-                        if (test.Length > 0)
+                        byte[] lastResponse = _responseList[_responseList.Count - 1];
+                        if (lastResponse.Length > 0)
                         {
-                            validCommand = test[test.Length - 1];
+                            validCommand = lastResponse[lastResponse.Length - 1];
                         }
                         if (loopRunCount > 30 && validCommand != ETX)
                         {
@@ -141,7 +141,7 @@ namespace AIOTV2.Controllers
                     
                     getStringInArray = new string[hexString.Length - startingIndexOfRawCommand];
                     Array.Copy(hexString, startingIndexOfRawCommand, getStringInArray, 0, hexString.Length - startingIndexOfRawCommand);
-                    byte[] test = Array.ConvertAll(getStringInArray, s => Convert.ToByte(s, 16));
+                    byte[] packageBytes = Array.ConvertAll(getStringInArray, s => Convert.ToByte(s, 16));
                     
                     string clone_Path = FilePathConstant.CLONE_CONFIG_PATH;
                     string temp_Path = FilePathConstant.TEMP_PATH;
@@ -155,7 +155,7 @@ namespace AIOTV2.Controllers
                         System.IO.File.Delete(tempFile_Path);
                     }
 
-                    System.IO.File.WriteAllBytes(Path.GetFullPath(tempFile_Path), test);
+                    System.IO.File.WriteAllBytes(Path.GetFullPath(tempFile_Path), packageBytes);
                 }
                 else
                 {

@@ -28,7 +28,7 @@ namespace AIOTV2.Controllers
 
         private string InterfaceIdentifier = "";
 
-        private string ApplicationIdenfitifer = "";
+        private string ApplicationIdentifier = "";
 
         private string cmdReply_Common = "";
 
@@ -39,8 +39,6 @@ namespace AIOTV2.Controllers
         private string cmdReply_Application = "";
 
         private bool? InclIPSettings = false;
-
-        private string mergedString = "";
 
         private StringBuilder completeSBPLCmd = new StringBuilder();
 
@@ -178,14 +176,13 @@ namespace AIOTV2.Controllers
 
 
                         zipStream.Finish();
-                        string lengthneed = zipStream.Length.ToString();
-                        decimal l_minus1 = decimal.Parse(lengthneed);
+                        long zipFileLength = zipStream.Length;
                         zipStream.Close();
                         if (System.IO.File.Exists(TempTXTFile))
                         {
                             System.IO.File.Delete(TempTXTFile);
                         }
-                        if(l_minus1 > 888)
+                        if(zipFileLength > 888)
                         {
                             apiResp.ResponseCode = "FMF001";
                             errorMessage = "AIOTNFC File Size Exceeded Maximum File Size (888 bytes)";
@@ -279,31 +276,31 @@ namespace AIOTV2.Controllers
                 switch (exportNFC.ExportNFCData.Application)
                 {
                     case "SBPL":
-                        ApplicationIdenfitifer = "SB";
+                        ApplicationIdentifier = "SB";
                         break;
                     case "SZPL":
-                        ApplicationIdenfitifer = "SZ";
+                        ApplicationIdentifier = "SZ";
                         break;
                     case "SIPL":
-                        ApplicationIdenfitifer = "SI";
+                        ApplicationIdentifier = "SI";
                         break;
                     case "SDPL":
-                        ApplicationIdenfitifer = "SD";
+                        ApplicationIdentifier = "SD";
                         break;
                     case "STCL":
-                        ApplicationIdenfitifer = "ST";
+                        ApplicationIdentifier = "ST";
                         break;
                     case "SMGL":
-                        ApplicationIdenfitifer = "SM";
+                        ApplicationIdentifier = "SM";
                         break;
                     case "SPGL":
-                        ApplicationIdenfitifer = "SG";
+                        ApplicationIdentifier = "SG";
                         break;
                     case "DIRECT PRINT":
-                        ApplicationIdenfitifer = "SQ";
+                        ApplicationIdentifier = "SQ";
                         break;
                     default:
-                        ApplicationIdenfitifer = "SB";
+                        ApplicationIdentifier = "SB";
                         break;
                 }
 
@@ -337,7 +334,7 @@ namespace AIOTV2.Controllers
                 ////Sleep added to avoid comms error(unable to execute) 
                 Thread.Sleep(200);
 
-                string printCmdReplyApplication = "\u0012PB," + ApplicationIdenfitifer + "\u0004";
+                string printCmdReplyApplication = "\u0012PB," + ApplicationIdentifier + "\u0004";
                 cmdReply_Application = SendCommandHelper.SendCommandPrinterAPI(exportNFC.PrinterModel, printCmdReplyApplication, true);
 
                 if (
@@ -564,8 +561,8 @@ namespace AIOTV2.Controllers
                     }
 
                     var sbplCmdListApplication = new List<string>(sbplcmds);
-                    GetCommandStr(sbplCmdListApplication, formattedStrCMDReplyApplication, SBPLCmdContentApplication, ApplicationIdenfitifer, exportNFC);
-                    calculateConfg(SBPLCmdContentApplication, completeSBPLCmd, ApplicationIdenfitifer, shouldMergeIntoOneCommand);
+                    GetCommandStr(sbplCmdListApplication, formattedStrCMDReplyApplication, SBPLCmdContentApplication, ApplicationIdentifier, exportNFC);
+                    calculateConfg(SBPLCmdContentApplication, completeSBPLCmd, ApplicationIdentifier, shouldMergeIntoOneCommand);
                 }
 
                 if (shouldMergeIntoOneCommand)

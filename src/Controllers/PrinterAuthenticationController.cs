@@ -41,8 +41,7 @@ namespace AIOTV2.Controllers
 
                     if (resultStatus != 200)
                     {
-                        int s = (int)results["status"];
-                        throw new Exception($"HTTP_ERROR_{s}");
+                        throw new Exception($"HTTP_ERROR_{resultStatus}");
                     }
 
                     LoggingUtil.EventLogging("Step", "Completed", "GetPrinterPasswords");

@@ -97,8 +97,8 @@ namespace AIOTV2.Controllers
             try
             {
                 LoggingUtil.EventLogging("Step", "Started", "PrinterConfigController: GetByDesc");
-                var Lsprnterconfg = LiteDBHelper.PrinterConfigCollection.FindAll().ToList<PrinterConfig>();
-                PrinterCfg = Lsprnterconfg.Find(delegate (PrinterConfig PrinterCfg) { return PrinterCfg.commands[0].description.Equals(desc); });
+                var printerConfigList = LiteDBHelper.PrinterConfigCollection.FindAll().ToList<PrinterConfig>();
+                PrinterCfg = printerConfigList.Find(delegate (PrinterConfig PrinterCfg) { return PrinterCfg.commands[0].description.Equals(desc); });
                 LoggingUtil.EventLogging("Step", "Completed", "PrinterConfigController: GetByDesc");
             }
             catch (Exception ex)
@@ -115,13 +115,13 @@ namespace AIOTV2.Controllers
             try
             {
                 LoggingUtil.EventLogging("Step", "Started", "PrinterConfigController: GetByPrinterData");
-                var Lsprnterconfg = LiteDBHelper.PrinterConfigCollection.FindAll().ToList<PrinterConfig>();
-                PrinterCfg = Lsprnterconfg.Find(delegate (PrinterConfig PrinterCfg) { return PrinterCfg.model.Contains(model) && PrinterCfg.firmware.Equals(firmware); });
+                var printerConfigList = LiteDBHelper.PrinterConfigCollection.FindAll().ToList<PrinterConfig>();
+                PrinterCfg = printerConfigList.Find(delegate (PrinterConfig PrinterCfg) { return PrinterCfg.model.Contains(model) && PrinterCfg.firmware.Equals(firmware); });
 
                 //No exact firmware match: fall back to the last config stored for this model
                 if (PrinterCfg == null)
                 {
-                    PrinterConfig PrinterCfgLast = Lsprnterconfg.FindLast(delegate (PrinterConfig PrinterCfg) { return PrinterCfg.model.Contains(model); });
+                    PrinterConfig PrinterCfgLast = printerConfigList.FindLast(delegate (PrinterConfig PrinterCfg) { return PrinterCfg.model.Contains(model); });
                     return PrinterCfgLast;
                 }
                 LoggingUtil.EventLogging("Step", "Completed", "PrinterConfigController: GetByPrinterData");
@@ -220,21 +220,21 @@ namespace AIOTV2.Controllers
                 ObjectId docId = new ObjectId(id);
 
 
-                PrinterConfig prntercfg = LiteDBHelper.PrinterConfigCollection.Find(printerconfig => printerconfig.Id.Equals(docId)).FirstOrDefault();
+                PrinterConfig printerConfigById = LiteDBHelper.PrinterConfigCollection.Find(printerconfig => printerconfig.Id.Equals(docId)).FirstOrDefault();
 
-                if (prntercfg == null)
+                if (printerConfigById == null)
                 {
                     return null;
                 }
 
-                PrinterConfig printer = LiteDBHelper.PrinterConfigCollection.Find(printerconfig => printerconfig.model.Equals(prntercfg.model)
-                && printerconfig.series.Equals(prntercfg.series)).FirstOrDefault();
+                PrinterConfig printer = LiteDBHelper.PrinterConfigCollection.Find(printerconfig => printerconfig.model.Equals(printerConfigById.model)
+                && printerconfig.series.Equals(printerConfigById.series)).FirstOrDefault();
 
                 if (printer == null)
                 {
                     return null;
                 }
-                settingsList = prntercfg.settings.ToList();
+                settingsList = printerConfigById.settings.ToList();
                 LoggingUtil.EventLogging("Step", "Completed", "PrinterConfigController: GetSettings");
                 return settingsList;
             }

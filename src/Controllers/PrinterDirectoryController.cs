@@ -403,7 +403,7 @@ namespace AIOTV2.Controllers
                             // Already removed with a folder selected before it.
                             continue;
                         }
-                        string deleteTriggler = "";
+                        string deleteTrigger = "";
                         var recordDeleted = false;
 
                         // Key 1 is never deleted. Selecting it still counts as success.
@@ -445,7 +445,7 @@ namespace AIOTV2.Controllers
                                                 var result = DeleteChildNodes(pathId, printerDirectorySub, child);
                                                 if (result)
                                                 {
-                                                    deleteTriggler = "childnode";
+                                                    deleteTrigger = "childnode";
                                                     recordDeleted = true;
                                                     break;
                                                 }
@@ -460,7 +460,7 @@ namespace AIOTV2.Controllers
                             isDeleteSuccess = true;
 
                         }
-                        if (deleteTriggler == "childnode")
+                        if (deleteTrigger == "childnode")
                         {
                             // Writes back every root document, since only one of them changed in
                             // memory but it is not tracked which.
