@@ -47,8 +47,8 @@ namespace AIOTV2.Controllers
 
             string requestUrl = string.Format(appSettings.NewFeaturesURL, appSettings.AppVersion, language);
             WebRequest request = WebRequest.Create(requestUrl);
-            AIOT_API_Response respGTNWFU = new();
-            respGTNWFU.APIName = "GetNewFeaturesURL";
+            AIOT_API_Response apiResponse = new();
+            apiResponse.APIName = "GetNewFeaturesURL";
             try
             {
                 LoggingUtil.EventLogging("Step", "Started", "AppVersionController: GetNewFeaturesURL");
@@ -64,8 +64,8 @@ namespace AIOTV2.Controllers
                         {
                             // Read the content.  
                             var responseFromServer = reader.ReadToEnd();
-                            respGTNWFU.ResponseCode = "GEN000";
-                            respGTNWFU.ResponseMessage = responseFromServer;
+                            apiResponse.ResponseCode = "GEN000";
+                            apiResponse.ResponseMessage = responseFromServer;
                         }
                     }
                 }
@@ -75,16 +75,16 @@ namespace AIOTV2.Controllers
             {
                 // Handle WebException
                 LoggingUtil.Log("Error", "WebException: " + ex.ToString(), "GetNewFeaturesURL");
-                respGTNWFU.ResponseCode = "GEN005";
-                respGTNWFU.ResponseMessage = "WebException Occurred: " + ex.Message;
+                apiResponse.ResponseCode = "GEN005";
+                apiResponse.ResponseMessage = "WebException Occurred: " + ex.Message;
             }
             catch (Exception ex)
             {
                 LoggingUtil.Log("Error", "Exception: " + ex.ToString(), "GetNewFeaturesURL");
-                respGTNWFU.ResponseCode = "GEN002";//Default
-                respGTNWFU.ResponseMessage = "Exception Occurred: " + ex.Message;
+                apiResponse.ResponseCode = "GEN002";//Default
+                apiResponse.ResponseMessage = "Exception Occurred: " + ex.Message;
             }
-            return respGTNWFU;
+            return apiResponse;
         }
 
         /// <summary>

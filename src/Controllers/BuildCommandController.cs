@@ -107,7 +107,6 @@ namespace AIOTV2.Controllers
             AIOT_API_Response apiResponse = new AIOT_API_Response();
             apiResponse.APIName = nameof(ConvertUnicodeToControlCode);
             apiResponse.RawRequest = JsonConvert.SerializeObject(commonSendCommand);
-            string errorMessage = "";
             string responseMessage = "";
            
             try

@@ -181,9 +181,9 @@ namespace AIOTV2.Controllers
                         var imageBytes = stImage.ToArray();
                         string base64String = Convert.ToBase64String(imageBytes);
 
-                        string retourFile64base = string.Format("data:image/png;base64,{0}", base64String);
+                        string imageDataUrl = string.Format("data:image/png;base64,{0}", base64String);
 
-                        apiResponse.ResponseMessage = retourFile64base;
+                        apiResponse.ResponseMessage = imageDataUrl;
                     }
 
                     Classes.Utils.LoggingUtil.EventLogging("Step", "Completed", "SBPLPreviewController: getPreviewImage");
@@ -261,9 +261,9 @@ namespace AIOTV2.Controllers
                         var imageBytes = stImage.ToArray();
                         string base64String = Convert.ToBase64String(imageBytes);
 
-                        string retourFile64base = string.Format("data:image/png;base64,{0}", base64String);
+                        string imageDataUrl = string.Format("data:image/png;base64,{0}", base64String);
 
-                        apiResponse.ResponseMessage = retourFile64base;
+                        apiResponse.ResponseMessage = imageDataUrl;
                     }
                 }
 
@@ -391,7 +391,7 @@ namespace AIOTV2.Controllers
             int result = -1;
             int page = 0;
             int bep = 0;
-            Point Locattion = new Point();
+            Point Location = new Point();
             Bitmap bmp;
 
 
@@ -447,10 +447,10 @@ namespace AIOTV2.Controllers
                                 else
                                 {
                                     if (!byH)
-                                        Locattion.Y = byteToInt(vals.ToArray());
+                                        Location.Y = byteToInt(vals.ToArray());
                                     else
                                     {
-                                        Locattion.X = byteToInt(vals.ToArray());
+                                        Location.X = byteToInt(vals.ToArray());
                                     }
                                     break;
                                 }

@@ -640,10 +640,10 @@ namespace AIOTV2.Controllers
                 LoggingUtil.EventLogging("Step", "Started", $"{ControllerName}: {nameof(GetSystemFontList)}");
 
                 List<string> systemFontDirs = new List<string>() { FilePathConstant.SYSTEM_FONTS };
-                string userDLL = AIOTV2.Classes.Constants.FilePathConstant.USER_FONT_PATH;
-                if (System.IO.Directory.Exists(userDLL))
+                string userFontPath = AIOTV2.Classes.Constants.FilePathConstant.USER_FONT_PATH;
+                if (System.IO.Directory.Exists(userFontPath))
                 {
-                    systemFontDirs.Add(userDLL);
+                    systemFontDirs.Add(userFontPath);
                 }
 
                 List<SystemFont> fontArrList = new List<SystemFont>();
@@ -658,11 +658,11 @@ namespace AIOTV2.Controllers
                 result.TTF_systemFontList = TTF_fontArrList.Cast<SystemFont>().ToArray();
 
                 int ttfCount = TTF_fontArrList.Count();
-                int ttfCountWDO = fontArrList.FindAll(installedFont => installedFont.FontPath.Contains(".OTF", StringComparison.OrdinalIgnoreCase)).DistinctBy(installedFont => installedFont.FontPath).Count();
+                int otfCount = fontArrList.FindAll(installedFont => installedFont.FontPath.Contains(".OTF", StringComparison.OrdinalIgnoreCase)).DistinctBy(installedFont => installedFont.FontPath).Count();
                 int ttcCount = fontArrList.FindAll(installedFont => installedFont.FontPath.Contains(".TTC", StringComparison.OrdinalIgnoreCase)).DistinctBy(installedFont => installedFont.FontPath).Count();
 
                 LoggingUtil.EventLogging("SystemFontList Length", result.systemFontList.Length.ToString(), nameof(GetSystemFontList));
-                LoggingUtil.EventLogging("SystemFontList Items", $"TTF: {ttfCount}, OTF: {ttfCountWDO}, TTC: {ttcCount}", nameof(GetSystemFontList));
+                LoggingUtil.EventLogging("SystemFontList Items", $"TTF: {ttfCount}, OTF: {otfCount}, TTC: {ttcCount}", nameof(GetSystemFontList));
 
                 LoggingUtil.EventLogging("Step", "Completed", $"{ControllerName}: {nameof(GetSystemFontList)}");
             }
@@ -744,7 +744,7 @@ namespace AIOTV2.Controllers
                     string[] sp = CharRange.Split('-');
                     int head = int.Parse(sp[0]);
                     int tail = int.Parse(sp[1]);
-                    int conuter = tail - head + 1;
+                    int counter = tail - head + 1;
 
                     if (printerModel.series.Equals(SATOPrinterSeries.M10ESeries))
                         hCoord = 1500;
@@ -757,9 +757,9 @@ namespace AIOTV2.Controllers
 
                     int charIndex = 0;
 
-                    if (conuter < 4)
+                    if (counter < 4)
                     {
-                        int burstX2 = conuter * 2;
+                        int burstX2 = counter * 2;
                         cmd += "\x1bRF" + FontName + "000" + burstX2.ToString() + ",";
 
                         for (int i = head; i < tail + 1; i++)

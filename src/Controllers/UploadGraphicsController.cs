@@ -572,11 +572,11 @@ public IActionResult GetPrinterGraphicsList(CommonSendCommand commonSendCommand)
                 string reply1 = SendCommandHelper.SendCommandPrinterAPI(sATOPrinterAPIInstance, sendcommand, true, commonSendCommand.PrinterModel.tcpEncryption, 2500);
         if (reply1 != "")
         {
-            string[] sataGraphicList = getGraphicsList(reply1, "GRA");
+            string[] satoGraphicList = getGraphicsList(reply1, "GRA");
             string[] bitmapLogoList = getGraphicsList(reply1, "BMP");
             string[] pcxLogoList = getGraphicsList(reply1, "PCX");
 
-            ProcessGraphicsList(sataGraphicList, pgArrayList, "SATOGraphic");
+            ProcessGraphicsList(satoGraphicList, pgArrayList, "SATOGraphic");
             ProcessGraphicsList(bitmapLogoList, pgArrayList, "BMP");
             ProcessGraphicsList(pcxLogoList, pgArrayList, "PCX");
         }
@@ -599,8 +599,8 @@ public IActionResult GetPrinterGraphicsList(CommonSendCommand commonSendCommand)
                     if (listlogoList[i].Contains(".dlf", StringComparison.OrdinalIgnoreCase))
                     {
                         PrinterGraphics pg = new PrinterGraphics();
-                                string sss = listlogoList[i].Replace(".DLF", "").Replace("sbpl00", "").PadLeft(2, '0');
-                        int gid = System.Convert.ToInt16(sss);
+                                string graphicIdText = listlogoList[i].Replace(".DLF", "").Replace("sbpl00", "").PadLeft(2, '0');
+                        int gid = System.Convert.ToInt16(graphicIdText);
                         pg.GraphicID = gid.ToString();
                         pg.GraphicType = "Logo";
                         pg.MemorySlot = "Internal Flash (CC1)";
@@ -850,14 +850,14 @@ public IActionResult GetPrinterGraphicsList(CommonSendCommand commonSendCommand)
 
                     if (returnCheckText == "")
                     {
-                        string resivedData = "";
+                        string receivedData = "";
                         lock (list) dummyArray = list.SelectMany(array => array).ToArray<byte>();
 
-                        resivedData = Encoding.ASCII.GetString(dummyArray);
-                        if (resivedData != "")
+                        receivedData = Encoding.ASCII.GetString(dummyArray);
+                        if (receivedData != "")
                         {
 
-                            string[] arr = Array.ConvertAll(resivedData.Split(','), Convert.ToString);
+                            string[] arr = Array.ConvertAll(receivedData.Split(','), Convert.ToString);
 
                             int iCount = 0;
                             foreach (var item in arr)
@@ -1286,7 +1286,7 @@ public IActionResult GetPrinterGraphicsList(CommonSendCommand commonSendCommand)
                     return "Error: Error downloading the Logo";
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return "Error: No reply from printer for command";
             }
