@@ -17,7 +17,7 @@ namespace AIOTV2.Classes.Constants
         //USER MANAGER
         internal const string Invalid_User_Or_Password = "UMF001";
         internal const string Duplicate_Email = "UMF002";
-        internal const string User_Not_Fond = "UMF003";
+        internal const string User_Not_Found = "UMF003";
         internal const string Invalid_Authentication_Code = "UMF004";
         internal const string Expired_Authentication_Code = "UMF005";
         internal const string User_Already_Exists = "UMF006";
@@ -30,7 +30,7 @@ namespace AIOTV2.Classes.Constants
         internal const string File_Content_Error = "FMF005";
 
 
-        //SBPL MANANGER
+        //SBPL MANAGER
         //SBPL = Sato Buffer Printer Language
         internal const string SBPL_Command_Error = "SBP001";
         internal const string SBPL_Response_Empty = "SBP002";

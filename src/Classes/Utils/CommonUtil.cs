@@ -140,21 +140,20 @@ namespace AIOTV2.Classes.Utils
 
         /// <summary>
         /// Dots per millimetre: 305 dpi gives 12, 609 gives 24 and any other dpi gives 8.
-        /// Math.Round makes each result a whole number.
         /// </summary>
         private static double GetResolution(Models.Request.UnitConvert unitConvert)
         {
             if(unitConvert.dpi == 305)
             {
-                return Math.Round(12.0000000000001);
+                return 12.0;
             }
             else if (unitConvert.dpi == 609)
             {
-                return Math.Round(24.0000000000001);
+                return 24.0;
             }
             else
             {
-                return Math.Round(8.0);
+                return 8.0;
             }
 
         }

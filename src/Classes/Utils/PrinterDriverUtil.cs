@@ -9,7 +9,7 @@ namespace AIOTV2.Classes.Utils
     /// </summary>
     public class PrinterDriverUtil
     {
-        // Structure and API declarions:
+        // Structure and API declarations:
         [StructLayout(LayoutKind.Sequential)]
         private class PRINTER_INFO_2
         {
