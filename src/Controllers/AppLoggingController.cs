@@ -17,7 +17,7 @@ namespace AIOTV2.Controllers
         /// <summary>
         /// One shared business instance serves every request to this controller.
         /// </summary>
-        private AppLoggingBiz aInstance = AppLoggingBiz.GetInstance();
+        private AppLoggingBiz appLoggingBiz = AppLoggingBiz.GetInstance();
 
         [HttpPost]
         [Route("AddGeneralAppLoggingNoPrinter/{functionKey}")]
@@ -27,7 +27,7 @@ namespace AIOTV2.Controllers
             try
             {
                 LoggingUtil.EventLogging("Step", "Started", "AppLoggingController: AddGeneralAppLoggingNoPrinter");
-                result = aInstance.AddAppLoggingGeneral(null, functionKey);
+                result = appLoggingBiz.AddAppLoggingGeneral(null, functionKey);
                 LoggingUtil.EventLogging("Step", "Completed", "AppLoggingController: AddGeneralAppLoggingNoPrinter");
             }
             catch (Exception ex)
@@ -48,7 +48,7 @@ namespace AIOTV2.Controllers
             try
             {
                 LoggingUtil.EventLogging("Step", "Started", "AppLoggingController: AddGeneralAppLogging");
-                result = aInstance.AddAppLoggingGeneral(printerModel, functionKey);
+                result = appLoggingBiz.AddAppLoggingGeneral(printerModel, functionKey);
                 LoggingUtil.EventLogging("Step", "Completed", "AppLoggingController: AddGeneralAppLogging");
             }
             catch (Exception ex)
@@ -66,7 +66,7 @@ namespace AIOTV2.Controllers
             try
             {
                 LoggingUtil.EventLogging("Step", "Started", "AppLoggingController: AddAppLoggingFileDownload");
-                result = aInstance.AddAppLoggingFileDownload(fileDownloadLogging, functionKey);
+                result = appLoggingBiz.AddAppLoggingFileDownload(fileDownloadLogging, functionKey);
                 LoggingUtil.EventLogging("Step", "Completed", "AppLoggingController: AddAppLoggingFileDownload");
             }
             catch (Exception ex)
@@ -84,7 +84,7 @@ namespace AIOTV2.Controllers
             try
             {
                 LoggingUtil.EventLogging("Step", "Started", "AppLoggingController: AddAppLoggingEasyRfid");
-                result = aInstance.AddAppLoggingEasyRfid(logging, functionKey);
+                result = appLoggingBiz.AddAppLoggingEasyRfid(logging, functionKey);
                 LoggingUtil.EventLogging("Step", "Completed", "AppLoggingController: AddAppLoggingEasyRfid");
             }
             catch (Exception ex)
@@ -102,7 +102,7 @@ namespace AIOTV2.Controllers
             try
             {
                 LoggingUtil.EventLogging("Step", "Started", "AppLoggingController: AddAppLoggingDownloadFirmwareLib");
-                result = aInstance.AddAppLoggingDownloadFirmwareLib(logging, functionKey);
+                result = appLoggingBiz.AddAppLoggingDownloadFirmwareLib(logging, functionKey);
                 LoggingUtil.EventLogging("Step", "Completed", "AppLoggingController: AddAppLoggingDownloadFirmwareLib");
             }
             catch (Exception ex)
@@ -120,7 +120,7 @@ namespace AIOTV2.Controllers
             try
             {
                 LoggingUtil.EventLogging("Step", "Started", "AppLoggingController: AddAppLoggingConsent");
-                result = aInstance.AddAppLoggingConsent(appLoggingConsent);
+                result = appLoggingBiz.AddAppLoggingConsent(appLoggingConsent);
                 LoggingUtil.EventLogging("Step", "Completed", "AppLoggingController: AddAppLoggingConsent");
             }
             catch (Exception ex)
@@ -138,7 +138,7 @@ namespace AIOTV2.Controllers
             try
             {
                 LoggingUtil.EventLogging("Step", "Started", "AppLoggingController: IsEmptylogging");
-                result = aInstance.IsEmptylogging(); 
+                result = appLoggingBiz.IsEmptylogging(); 
                 LoggingUtil.EventLogging("Step", "Completed", "AppLoggingController: IsEmptylogging");
             }
             catch (Exception ex)
@@ -157,7 +157,7 @@ namespace AIOTV2.Controllers
             try
             {
                 LoggingUtil.EventLogging("Step", "Started", "AppLoggingController: SyncLocalAppLoggingToCloud");
-                result = aInstance.SyncLocalAppLoggingToCloud();
+                result = appLoggingBiz.SyncLocalAppLoggingToCloud();
 
                 LoggingUtil.EventLogging("Step", "Completed", "AppLoggingController: SyncLocalAppLoggingToCloud");
             }

@@ -32,9 +32,9 @@ namespace AIOTV2.Controllers
                 instance.UpdateAppPreferences(appPreference);     
                 // Reads the collection back after the update so the response shows the stored
                 // state.
-                List <AppPreferences> jsonRespotAppPreferences = LiteDBHelper.AppPreferencesCollection.FindAll().ToList<AppPreferences>();
+                List <AppPreferences> appPreferenceList = LiteDBHelper.AppPreferencesCollection.FindAll().ToList<AppPreferences>();
                 LoggingUtil.EventLogging("Step", "Completed", "AppPreferencesController: UpdateAppPreference");
-                return Ok(jsonRespotAppPreferences);
+                return Ok(appPreferenceList);
             }
             catch (Exception ex)
             {
@@ -50,11 +50,11 @@ namespace AIOTV2.Controllers
         {
             // On failure an empty list is returned with a success status, so callers cannot tell
             // an error from having no preferences.
-            List<AppPreferences> jsonRespotAppPreferences = new List<AppPreferences>();
+            List<AppPreferences> appPreferenceList = new List<AppPreferences>();
             try
             {
                 LoggingUtil.EventLogging("Step", "Started", "AppPreferencesController: GetAppPreferences");
-                jsonRespotAppPreferences = instance.GetAppPreferenceList();
+                appPreferenceList = instance.GetAppPreferenceList();
 
                 LoggingUtil.EventLogging("Step", "Completed", "AppPreferencesController: GetAppPreferences");
             }
@@ -62,7 +62,7 @@ namespace AIOTV2.Controllers
             {
                 LoggingUtil.Log("Error",ex.ToString(), "GetAppPreferences");
             }
-            return jsonRespotAppPreferences;
+            return appPreferenceList;
         }
 
 
