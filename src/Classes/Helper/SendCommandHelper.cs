@@ -32,30 +32,17 @@ namespace AIOTV2.Classes.Helper
 
         public static string SendCommandPrinterProgressAPI(BasicPrinter basicPrinter, byte[] command, bool hasReply, bool shouldEncrypt, Action<long, long> progressCallback, int timeout = 2500)
         {
-            string printerResponse = "";
             // The handler is attached only for this call and is removed after the call returns.
             basicPrinter.OnProgressChanged += progressCallback;
             basicPrinter.SetTimeout(timeout);
-            const int ENCODING = 1000;
-
             try
             {
-                if (hasReply)
-                {
-                    byte[] response = basicPrinter.QueryProgress(command, ENCODING, shouldEncrypt);
-                    printerResponse = Encoding.UTF8.GetString(response);
-                }
-                else
-                {
-                    basicPrinter.SendProgress(command, ENCODING, shouldEncrypt);
-                }
+                return SendCommandProgress(basicPrinter, command, hasReply, shouldEncrypt);
             }
             finally
             {
                 basicPrinter.OnProgressChanged -= progressCallback;
             }
-
-            return printerResponse;
         }
 
         /// <summary>
@@ -63,27 +50,29 @@ namespace AIOTV2.Classes.Helper
         /// </summary>
         public static string SendCommandPrinterProgressAPI(BasicPrinter basicPrinter, byte[] command, bool hasReply, bool shouldEncrypt, Action<int> progressCallback)
         {
-            string printerResponse = "";
             basicPrinter.OnProgressPercentageChanged += progressCallback;
-            const int ENCODING = 1000;
-
             try
             {
-                if (hasReply)
-                {
-                    byte[] response = basicPrinter.QueryProgress(command, ENCODING, shouldEncrypt);
-                    printerResponse = Encoding.UTF8.GetString(response);
-                }
-                else
-                {
-                    basicPrinter.SendProgress(command, ENCODING, shouldEncrypt);
-                }
+                return SendCommandProgress(basicPrinter, command, hasReply, shouldEncrypt);
             }
             finally
             {
                 basicPrinter.OnProgressPercentageChanged -= progressCallback;
             }
+        }
 
+        private static string SendCommandProgress(BasicPrinter basicPrinter, byte[] command, bool hasReply, bool shouldEncrypt)
+        {
+            string printerResponse = "";
+            const int ENCODING = 1000;
+            if (hasReply)
+            {
+                printerResponse = Encoding.UTF8.GetString(basicPrinter.QueryProgress(command, ENCODING, shouldEncrypt));
+            }
+            else
+            {
+                basicPrinter.SendProgress(command, ENCODING, shouldEncrypt);
+            }
             return printerResponse;
         }
 
